@@ -1,0 +1,27 @@
+namespace SelriVan.Comm.Hl7 {
+    public class Hl7_PV1_Segment : SegmentBase {
+
+        public enum Fields {
+            SegmentId,
+            SetId,
+            PatientClass,
+            AssignedCPatientLocation
+        }
+
+        public Hl7_PV1_Segment( string delimiterDefinition ) : base( delimiterDefinition ) {
+            int numberOfFields = System.Enum.GetNames( typeof( Fields ) ).Length;
+
+            fields = new string[numberOfFields];
+
+            SetField( Fields.SegmentId, "PV1" );
+        }
+
+        public string GetField( Fields fieldId ) {
+            return base.GetField( (int)fieldId );
+        }
+
+        public void SetField( Fields fieldId, string value ) {
+            base.SetField( (int)fieldId, value );
+        }
+    }
+}

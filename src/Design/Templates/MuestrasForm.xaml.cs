@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using SelriVan.Globalization;
+using SelriVan.DataAccess;
+
+namespace SelriVan.Design.Templates
+{
+    public partial class MuestrasForm : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent must run first; EspeciesCombo stays null until the XAML loads.
+        /// </summary>
+        public MuestrasForm()
+        {
+            InitializeComponent();
+        }
+    }
+}

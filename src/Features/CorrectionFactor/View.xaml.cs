@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+using SelriVan.Infrastructure;
+using SelriVan.Properties;
+
+namespace SelriVan.Features.CorrectionFactor {
+	/// <summary>
+	/// Logica de interacción para View.xaml
+	/// </summary>
+	public partial class View : BaseView {
+		/// <summary>
+		/// Only loads the XAML; the date pickers and Apply button are not read here.
+		/// </summary>
+		public View() {
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Caption comes from the localized resources, so it follows the UI culture rather than
+		/// being fixed in code.
+		/// </summary>
+		public override string Title {
+			get { return Resources.CorrectionFactor_Title; }
+		}
+	}
+}

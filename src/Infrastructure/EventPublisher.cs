@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Threading;
+
+namespace SelriVan.Infrastructure
+{
+	/// <summary>
+	/// Static publish/subscribe keyed on the compile-time type T, not on the runtime type of the
+	/// event.
+	/// </summary>
+	public class EventPublisher
+	{
+		private static readonly IDictionary<Type, List<Action<object>>> Subscribers =
+			new Dictionary<Type, List<Action<object>>>();
+
+		public static void Publish<T>(T eventToPublish, IPresenter publishedBy)
+		{
+			List<Action<object>> actions;
+
+			lock (Subscribers)
+			{
+				if (!Subscribers.TryGetValue(typeof (T), out actions))
+					return;
+			}
+
+			foreach (Action<object> action in actions)
+			{
+				// A presenter never receives an event it published itself.
+				if (action.Target == publishedBy)
+					continue;
+				action(eventToPublish);
+			}
+		}
+
+		public static void Register<T>(Action<T> action)
+		{
+			lock (Subscribers)
+			{
+				List<Action<object>> actions;
+
+				if (!Subscribers.TryGetValue(typeof (T), out actions))
+					Subscribers[typeof (T)] = actions = new List<Action<object>>();
+
+				// Handlers are invoked on the dispatcher of the thread that registered them.
+				var dispatcher = Dispatcher.CurrentDispatcher;
+
+				var _action = new Action<object>(delegate(object o)
+				                                 	{
+				                                 		if (dispatcher != Dispatcher.CurrentDispatcher)
+				                                 			dispatcher.Invoke(new Action(delegate { action((T) o); }));
+				                                 		else
+				                                 			action((T) o);
+				                                 	});
+
+				((IPresenter) action.Target).Disposed += delegate { Unregister<T>(_action); };
+
+				// The wrapper is stored, so the Disposed hook removes exactly this entry. The
+				// handler's target must be an IPresenter.
+				actions.Add(_action);
+			}
+		}
+
+		private static void Unregister<T>(Action<object> action)
+		{
+			lock (Subscribers)
+			{
+				List<Action<object>> actions;
+
+				if (!Subscribers.TryGetValue(typeof (T), out actions))
+					return;
+
+				actions.Remove(action);
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+using NHibernate;
+namespace SelriVan.Model.Repositories
+{
+	using Core.NHibernate;
+
+	/// <summary>
+	/// Repository for clients. GetNotDefinedClient returns the placeholder client.
+	/// </summary>
+	public interface IClientesRepository : IDisposable
+	{
+		Cliente GetNotDefinedClient(ISession session);
+	}
+}
