@@ -6,9 +6,7 @@ namespace SelriVan.Infrastructure
     using System.IO;
     using System.Linq;
     using System.Reflection;
-    using System.Runtime.Serialization.Formatters.Binary;
     using System.Threading;
-    using System.Windows;
     using Core.Services.LoggingService;
     using FluentNHibernate.Cfg;
     using FluentNHibernate.Cfg.Db;
@@ -46,7 +44,9 @@ namespace SelriVan.Infrastructure
         /// </summary>
         public static void Initialize()
         {
-            LoggingService.Info(string.Format("Initializing SelriVan v.{0} ...", System.Windows.Forms.Application.ProductVersion.ToString()));
+            // The analyzer links read and write code page 1252.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+            LoggingService.Info(string.Format("Initializing SelriVan v.{0} ...", Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion));
             InitializePropertyService();
             ResolveType.Initialize();
             
@@ -264,38 +264,6 @@ namespace SelriVan.Infrastructure
             }
         }
 
-        private static void SaveConfigurationToFile(Configuration configuration)
-        {
-            using (var stream = File.Open(SerializedConfiguration, FileMode.Create))
-            {
-                var binaryFormatter = new BinaryFormatter();
-                binaryFormatter.Serialize(stream, configuration);
-            }
-        }
-
-        /// <summary>
-        /// Returns null when the cache is stale or unreadable, so callers fall back to building the
-        /// configuration.
-        /// </summary>
-        private static Configuration LoadConfigurationFromFile()
-        {
-            if (!IsConfigurationFileValid)
-                return null;
-            try
-            {
-                using (var stream = File.Open(SerializedConfiguration, FileMode.Open))
-                {
-                    var binaryFormatter = new BinaryFormatter();
-
-                    return binaryFormatter.Deserialize(stream) as Configuration;
-                }
-            }
-            catch (Exception)
-            {
-                // doesn't matter what the error
-                return null;
-            }
-        }
         #endregion
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace SelriVan.Infrastructure
 		private static readonly IDictionary<Type, List<Action<object>>> Subscribers =
 			new Dictionary<Type, List<Action<object>>>();
 
-		public static void Publish<T>(T eventToPublish, IPresenter publishedBy)
+		public static void Publish<T>(T eventToPublish, IPresenter publishedBy = null)
 		{
 			List<Action<object>> actions;
 

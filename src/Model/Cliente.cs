@@ -1,4 +1,4 @@
-using Iesi.Collections.Generic;
+using System.Collections.Generic;
 using NHibernate.Search.Attributes;
 
 namespace SelriVan.Model
@@ -111,7 +111,7 @@ namespace SelriVan.Model
 		public Cliente()
 		{
 			// Starts with an empty set so callers can add patients without a null check.
-			_animales = new HashedSet<Paciente>();
+			_animales = new HashSet<Paciente>();
 		}
 
 		public override string ToString()

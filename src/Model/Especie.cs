@@ -5,7 +5,7 @@ namespace SelriVan.Model
 	/// </summary>
 	public class Especie : ModelBase
 	{
-		public virtual int EspecieId { get; private set; }
+		public virtual int EspecieId { get; protected set; }
 		private string _nombre;
 		public virtual string Nombre
 		{

@@ -98,6 +98,7 @@ namespace SelriVan.Model
 
 		public void Apply()
 		{
+			service.GetCorrectionFormula(_a, _b);
 			service.Execute();
 		}
 

@@ -1,6 +1,6 @@
 using System;
-using Iesi.Collections.Generic;
 using NHibernate.Search.Attributes;
+using Index = NHibernate.Search.Attributes.Index;
 
 namespace SelriVan.Model
 {

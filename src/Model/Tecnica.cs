@@ -10,7 +10,7 @@ namespace SelriVan.Model {
 		private string _grupo;
 		private string _formula;
 		private IEnumerable<Perfil> _perfiles;
-		private Iesi.Collections.Generic.ISet<ValorReferencia> _valoresReferencia = new Iesi.Collections.Generic.HashedSet<ValorReferencia>();
+		private ISet<ValorReferencia> _valoresReferencia = new HashSet<ValorReferencia>();
 		private int orden;
 
 		public Tecnica() { }
@@ -94,7 +94,7 @@ namespace SelriVan.Model {
 			}
 		}
 
-		public virtual Iesi.Collections.Generic.ISet<ValorReferencia> ValoresReferencia
+		public virtual ISet<ValorReferencia> ValoresReferencia
 		{
 			get { return _valoresReferencia; }
 			set

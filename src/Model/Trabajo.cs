@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 
 namespace SelriVan.Model {
 	public class Trabajo {
@@ -73,7 +72,7 @@ namespace SelriVan.Model {
 			get {
 				// Swaps "." for the current culture's decimal separator, e.g. "1.5" becomes "1,5"
 				// in a comma culture; text is uppercased first.
-				return Resultado.ToUpper().Replace(".", System.Windows.Forms.Application.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+				return Resultado.ToUpper().Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 			}
 		}
 

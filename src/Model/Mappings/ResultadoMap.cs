@@ -10,7 +10,7 @@ namespace SelriVan.Model.Mappings {
 			References(x => x.Muestra);
 			// The test is loaded by join together with each result.
 			References(x => x.Prueba).Fetch.Join();
-			Map(x => x.ValorString);
+			Map(x => x.ValorString).Access.CamelCaseField(Prefix.Underscore);
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using NHibernate;
 namespace SelriVan.Model.Repositories
 {
-	using Core.NHibernate;
 
 	/// <summary>
 	/// Repository for clients. GetNotDefinedClient returns the placeholder client.

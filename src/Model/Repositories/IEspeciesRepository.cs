@@ -1,6 +1,5 @@
 using System;
 using NHibernate;
-using SelriVan.Core.NHibernate;
 
 namespace SelriVan.Model.Repositories
 {

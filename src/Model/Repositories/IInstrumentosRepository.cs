@@ -1,6 +1,5 @@
 using NHibernate;
 using NHibernate.Linq;
-using SelriVan.Core.NHibernate;
 
 namespace SelriVan.Model.Repositories
 {

@@ -2,7 +2,6 @@ using NHibernate;
 
 namespace SelriVan.Model.Repositories
 {
-	using Core.NHibernate;
 
     /// <summary>
     /// GetDefaultPatient returns the patient used when none is specified.

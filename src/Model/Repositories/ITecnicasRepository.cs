@@ -1,7 +1,6 @@
 using System;
 using NHibernate;
 using NHibernate.Linq;
-using SelriVan.Core.NHibernate;
 
 namespace SelriVan.Model.Repositories
 {

@@ -163,6 +163,8 @@ namespace SelriVan.Model.Services
               {
                   using (var t = s.BeginTransaction())
                   {
+                      // Without a known species the patient gets the "not specified" one.
+                      muestra.Paciente.Especie = muestra.Paciente.Especie ?? reposEspecies.GetUnknownEspecie(s);
                       s.Save(muestra.Paciente);
                       t.Commit();
                   }

@@ -98,9 +98,9 @@ namespace SelriVan.Model.Services
 
         private void AddDefaultReports()
         {
-            string cabeceraFichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\cabecera 01.prt");
-            string informesFichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\Informes 01.prt");
-            string gruposFichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\Informes Grupos_v2.prt");
+            string cabeceraFichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "cabecera 01.prt");
+            string informesFichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Informes 01.prt");
+            string gruposFichero = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Informes Grupos_v2.prt");
 
             // GetReportFromFile returns null on bad metadata, and setting IsDefault on that null
             // throws.
