@@ -17,10 +17,10 @@ namespace SelriVan.Tests
 		/// <summary>Saves a sample of a new patient of that species with the given code=value results.</summary>
 		static Muestra Guardar(string especie, DateTime fecha, params string[] resultados)
 		{
+			var m = new Muestra { NumeroMuestra = ResolveType.Of<IMuestrasRepository>().GetNextNumeroMuestra(), Fecha = fecha };
 			using (var s = BootStrapper.SessionFactory.OpenSession())
 			using (var t = s.BeginTransaction())
 			{
-				var m = new Muestra { NumeroMuestra = ResolveType.Of<IMuestrasRepository>().GetNextNumeroMuestra(), Fecha = fecha };
 				m.Paciente = new Paciente { Nombre = "Rex", Especie = s.QueryOver<Especie>().Where(e => e.Nombre == especie).SingleOrDefault() };
 				s.Save(m.Paciente);
 				foreach (var r in resultados.Select(x => x.Split('=')))
@@ -38,6 +38,8 @@ namespace SelriVan.Tests
 				var m = s.QueryOver<Muestra>().Where(x => x.NumeroMuestra == numero).SingleOrDefault();
 				NHibernateUtil.Initialize(m.Resultados);
 				NHibernateUtil.Initialize(m.Paciente.Especie);
+				foreach (var r in m.Resultados)
+					NHibernateUtil.Initialize(r.Prueba.ValoresReferencia);
 				return m;
 			}
 		}

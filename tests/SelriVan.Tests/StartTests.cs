@@ -23,9 +23,7 @@ namespace SelriVan.Tests
 		[Fact]
 		public void FirstStartCreatesAndSeedsTheDatabaseAndSecondStartKeepsIt()
 		{
-			string db = PropertyService.Get<string>("DatabaseFileName", "");
-			Assert.StartsWith(DatabaseFixture.Home, db);
-			Assert.True(File.Exists(db));
+			Assert.True(File.Exists(Path.Combine(DatabaseFixture.Home, "Documents", "SelriVan", "selrivan.db")));
 			Assert.True(File.Exists(Path.Combine(BootStrapper.GetConfigFolder(), "SelriVan.xml")));
 			long[] before;
 			using (var s = BootStrapper.SessionFactory.OpenSession())
