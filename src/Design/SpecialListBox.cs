@@ -13,4 +13,11 @@ namespace SelriVan.Design
             return new MyListBoxItem();
         }
     }
+
+    /// <summary>
+    /// The item container SpecialListBox makes.
+    /// </summary>
+    public class MyListBoxItem : ListBoxItem
+    {
+    }
 }

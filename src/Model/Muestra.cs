@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Iesi.Collections.Generic;
 using NHibernate.Search.Attributes;
+using Index = NHibernate.Search.Attributes.Index;
 using Tellavan.ExpressionParser;
 
 namespace SelriVan.Model
@@ -16,7 +16,7 @@ namespace SelriVan.Model
 		private string _numeroMuestra;
 		private DateTime _fecha;
 		private Paciente _paciente;
-		private Iesi.Collections.Generic.ISet<Resultado> _resultados;
+		private ISet<Resultado> _resultados;
 
 		[DocumentId]
 		public virtual long MuestraId { get; set; }
@@ -79,7 +79,7 @@ namespace SelriVan.Model
 		}
 
 
-		public virtual Iesi.Collections.Generic.ISet<Resultado> Resultados
+		public virtual ISet<Resultado> Resultados
 		{
 			get { return _resultados; }
 			set
@@ -105,7 +105,7 @@ namespace SelriVan.Model
 
 		public Muestra()
 		{
-			Resultados = new HashedSet<Resultado>();
+			Resultados = new HashSet<Resultado>();
 			Fecha = DateTime.Now;
 			// A new sample comes with a blank patient, client and species so bindings have objects
 			// to fill.
@@ -127,7 +127,7 @@ namespace SelriVan.Model
 		public virtual void AddPrueba(Tecnica prueba)
 		{
 			if (_resultados == null)
-				_resultados = new HashedSet<Resultado>();
+				_resultados = new HashSet<Resultado>();
 
 			// Results compare by test, so adding a test already present is ignored by the set.
 			_resultados.Add(new Resultado() { Muestra = this, Prueba = prueba });

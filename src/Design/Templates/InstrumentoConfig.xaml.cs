@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using SelriVan.Views;
 
 namespace SelriVan.Design.Templates
 {

@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using SelriVan.Globalization;
-using SelriVan.DataAccess;
 
 namespace SelriVan.Design.Templates
 {

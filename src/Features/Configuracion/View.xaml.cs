@@ -20,7 +20,7 @@ namespace SelriVan.Features.Configuracion {
 		/// being fixed in code.
 		/// </summary>
 		public override string Title {
-			get { return Resources.Settings_Title; }
+			get { return Properties.Resources.Settings_Title; }
 		}
 	}
 }

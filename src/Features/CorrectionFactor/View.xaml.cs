@@ -20,7 +20,7 @@ namespace SelriVan.Features.CorrectionFactor {
 		/// being fixed in code.
 		/// </summary>
 		public override string Title {
-			get { return Resources.CorrectionFactor_Title; }
+			get { return Properties.Resources.CorrectionFactor_Title; }
 		}
 	}
 }

@@ -165,9 +165,12 @@ namespace SelriVan.Features.EditCliente
             Model.CanChangeCliente.Value = false;
             Model.ListaPacientes = pacientes;
             Model.ListaClientes.Clear();
-            // Pull the new patient's name and species into the controls.
+            // Pull the new patient's fields into the controls.
             View.NombrePaciente.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
             View.EspeciesCombo.GetBindingExpression(Selector.SelectedValueProperty).UpdateTarget();
+            View.Chip.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
+            View.datePicker1.GetBindingExpression(DatePicker.SelectedDateProperty).UpdateTarget();
+            View.Peso.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
         }
 
         /// <summary>

@@ -112,7 +112,6 @@ namespace SelriVan.Features.EditMuestra
                 {
                     var muestra = this.Session.QueryOver<Muestra>()
                         .Fetch(f => f.Paciente).Eager
-                        .Fetch(f => f.Especie).Eager
                         .Fetch(f => f.Resultados).Eager
                         .Where(x => x.MuestraId == muestraId).SingleOrDefault<Muestra>();
 
@@ -124,7 +123,7 @@ namespace SelriVan.Features.EditMuestra
             }
             else
             {
-                this.Model.Muestra = ResolveType.Of<IMuestrasRepository>().GetDefaultMuestra();
+                this.InitModel(ResolveType.Of<IMuestrasRepository>().GetDefaultMuestra());
             }
             this.LoadPerfiles();
         }
@@ -256,7 +255,7 @@ namespace SelriVan.Features.EditMuestra
 
             // Results are removed from the entity and the grid copy separately; both must change
             // or the grid and saved sample disagree.
-            this.Model.Muestra.Resultados.RemoveAll(resultadosToRemove);
+            this.Model.Muestra.Resultados.ExceptWith(resultadosToRemove);
 
             foreach (var resultado in resultadosToRemove)
             {

@@ -74,8 +74,7 @@ namespace SelriVan.Features.EditPrueba
             {
                 isEditing = true;
             }
-            Model.Tecnica = tecnica;
-            Model.ValoresReferencia = new ObservableCollection<ValorReferencia>(Model.Tecnica.ValoresReferencia);
+            Model = new Model { Tecnica = tecnica, ValoresReferencia = new ObservableCollection<ValorReferencia>(tecnica.ValoresReferencia), Especies = Model.Especies, AllowEditing = Model.AllowEditing };
             Model.AllowEditing.Value = true;
             View.TecnicasForm.Codigo.IsEnabled = false;
         }
@@ -150,7 +149,7 @@ namespace SelriVan.Features.EditPrueba
         {
             // Remove and add, it avoids keeping items that fail validation
             Model.Tecnica.ValoresReferencia.Clear();
-            Model.Tecnica.ValoresReferencia.AddAll(Model.ValoresReferencia);
+            Model.Tecnica.ValoresReferencia.UnionWith(Model.ValoresReferencia);
 
             using (var transaction = Session.BeginTransaction())
             {

@@ -20,7 +20,7 @@ namespace SelriVan.Features.Email {
 		/// being fixed in code.
 		/// </summary>
 		public override string Title {
-			get { return Resources.Email_Title; }
+			get { return Properties.Resources.Email_Title; }
 		}
 	}
 }

@@ -24,7 +24,7 @@ namespace SelriVan.Features.Pruebas
 
         public override string Title
         {
-            get { return Resources.Tests_Title; }
+            get { return Properties.Resources.Tests_Title; }
         } // Title
 
         #endregion

@@ -396,8 +396,9 @@ namespace SelriVan.Features.Resultados
 
         public void OnMuestrasListBoxSelected(object item)
         {
-            // Any selection enables delete and print.
+            // Any selection enables delete and print; the grid and comments show the selected sample.
             Model.AllowDeleting.Value = View.MuestrasList.Muestras.SelectedItems.Count > 0;
+            Model.SelectedMuestra.Value = item as Muestra;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace SelriVan.Features.Resultados {
 		} // Grid
 
 		public override string Title {
-			get { return Resources.Results_Title; }
+			get { return Properties.Resources.Results_Title; }
 		} // Title
 
 		#endregion

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using PerpetuumSoft.Reporting.Components;
-using SelriVan.Core.Report;
 using SelriVan.Core.Services.LoggingService;
 using SelriVan.Infrastructure;
 using SelriVan.Model;

@@ -17,7 +17,7 @@ namespace SelriVan.Features.Configuracion.Informes
 
         public override string Title
         {
-            get { return Resources.Reports_Title; }
+            get { return Properties.Resources.Reports_Title; }
         }
 
         /// <summary>

@@ -8,7 +8,6 @@ using SelriVan.Properties;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
-using Transitionals.Controls;
 
 
 namespace SelriVan.Features.Configuracion.Instrumentos

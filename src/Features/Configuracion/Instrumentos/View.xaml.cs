@@ -1,14 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using SelriVan.Infrastructure;
-using SelriVan.Logic;
-using SelriVan.Domain;
-using SelriVan.Domain.Instrumentos;
-using SelriVan.Domain.Instrumentos.EA4i;
-using SelriVan.Domain.Instrumentos.EV3220;
-using SelriVan.Domain.Instrumentos.EV4500;
-using SelriVan.Domain.Instrumentos.HK288;
-using SelriVan.Domain.Instrumentos.SelriVanScan;
 using System.IO.Ports;
 using SelriVan.Properties;
 using System.Windows.Controls.Primitives;
@@ -20,7 +12,7 @@ namespace SelriVan.Features.Configuracion.Instrumentos {
 	public partial class View : BaseView {
 		/// <summary>
 		/// Only loads the XAML; the instrument list, Enable button and config control get no data
-		/// or handlers here, so none of the imported instrument namespaces are used in this class.
+		/// or handlers here.
 		/// </summary>
 		public View() {
 			InitializeComponent();
@@ -30,7 +22,7 @@ namespace SelriVan.Features.Configuracion.Instrumentos {
 		/// Caption comes from the localized resources, so it follows the UI culture.
 		/// </summary>
 		public override string Title {
-			get { return Resources.Instruments_Title; }
+			get { return Properties.Resources.Instruments_Title; }
 		}
 	}
 }

@@ -21,6 +21,11 @@ namespace SelriVan.Features.Configuracion.OrdenPruebas
     {
         public Observable<Boolean> AllowDeleting { get; set; }
 
+        /// <summary>
+        /// Index of the group whose tests are listed; SaveOrden uses it for the offset.
+        /// </summary>
+        private int grupoListado;
+
         public Presenter()
             : base()
         {
@@ -34,8 +39,7 @@ namespace SelriVan.Features.Configuracion.OrdenPruebas
 
         public void OnGruposComboSelected(object selectedItem)
         {
-            // Saves the previous group's order before loading the new one. By this point
-            // SelectedIndex already points at the new group, and SaveOrden uses it for the offset.
+            // Saves the previous group's order before loading the new one.
             if (this.View.isListDirty)
             {
                 SaveOrden();
@@ -48,6 +52,7 @@ namespace SelriVan.Features.Configuracion.OrdenPruebas
             // Matches on the combo's display text, so the group names in the View must equal the
             // stored Grupo values.
             var grupoSeleccionado = this.View.GruposCombo.SelectedItem.ToString();
+            grupoListado = this.View.GruposCombo.SelectedIndex;
 
             using (var t = Session.BeginTransaction())
             {
@@ -94,7 +99,7 @@ namespace SelriVan.Features.Configuracion.OrdenPruebas
         {
             // Each group gets a band of 1000 positions. Example: group index 2, item 3 gets Orden
             // 2003. A group with more than 1000 items would overlap the next band.
-            var offset = this.View.GruposCombo.SelectedIndex * 1000; 
+            var offset = grupoListado * 1000; 
             using (var t = Session.BeginTransaction())
             {
                 for (int i = 0; i < this.View.Tecnicas.Items.Count; i++)
