@@ -8,10 +8,10 @@ using System.Windows.Input;
 using NHibernate;
 using NHibernate.Criterion;
 
-using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 
 using SelriVan.Model;
@@ -133,11 +133,11 @@ namespace SelriVan.Features.Home
             Model.MuestrasSearch.Clear();
 
             long textoNumerico = 0;
-            // A purely numeric text is tried first as a sample number. If no sample matches, the
-            // text falls through to the patient search.
+            // A purely numeric text is tried first as a sample number, padded with zeros as sample
+            // numbers are stored. If no sample matches, the text falls through to the patient search.
             if (long.TryParse(Model.SearchString, out textoNumerico))
             {
-                SearchNumeroMuestra(Model.SearchString);
+                SearchNumeroMuestra(Model.SearchString.PadLeft(PropertyService.Get<int>("NumeroMuestraLength", 6), '0'));
                 if (Model.MuestrasSearch.Count > 0) return;
             }
 
@@ -146,25 +146,28 @@ namespace SelriVan.Features.Home
             var pacientes = new List<long>();
 
             // Do Lucene search
-            var directory = Lucene.Net.Store.FSDirectory.GetDirectory(System.IO.Path.Combine(BootStrapper.GetDefaultIndexFolder(), "Paciente"), false);
-            IndexSearcher searcher = new IndexSearcher(directory);
-            MultiFieldQueryParser queryParser = new MultiFieldQueryParser(Lucene.Net.Util.Version.LUCENE_29,
-                new string[] { "Nombre", "NumeroIdentificacion", "Cliente_Nombre", "Cliente_Apellidos", "Cliente_Telefono1", "Cliente_Telefono2", "Cliente_EMail"}, new SimpleAnalyzer());
+            // The index is read from the folder BootStrapper writes it to.
+            var directory = Lucene.Net.Store.FSDirectory.Open(System.IO.Path.Combine(PropertyService.Get<string>("IndexFolderName", BootStrapper.GetDefaultIndexFolder()), "Paciente"));
+            using var reader = DirectoryReader.Open(directory);
+            IndexSearcher searcher = new IndexSearcher(reader);
+            MultiFieldQueryParser queryParser = new MultiFieldQueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_48,
+                new string[] { "Nombre", "NumeroIdentificacion", "Cliente_Nombre", "Cliente_Apellidos", "Cliente_Telefono1", "Cliente_Telefono2", "Cliente_EMail"}, new SimpleAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48));
             // Leading wildcards are allowed so text typed by the user that begins with * still
             // parses.
-            queryParser.SetAllowLeadingWildcard(true);
+            queryParser.AllowLeadingWildcard = true;
 
             // The appended * turns the last term into a prefix match, so "gar" also finds
             // "garcia".
             var query = queryParser.Parse(Model.SearchString + "*");
-            var searchHits = searcher.Search(query);
+            // Every hit: the searcher caps the count at the number of documents.
+            var searchHits = searcher.Search(query, int.MaxValue).ScoreDocs;
 
-            if (searchHits.Length() > 0)
+            if (searchHits.Length > 0)
             {
-                for(int i=0; i < searchHits.Length(); i++)
+                for(int i=0; i < searchHits.Length; i++)
                 {
                     // Each hit must hold a numeric PacienteId field, or long.Parse throws.
-                    long pacienteId = long.Parse(searchHits.Doc(i).GetField("PacienteId").StringValue());
+                    long pacienteId = long.Parse(searcher.Doc(searchHits[i].Doc).Get("PacienteId"));
 
                     // A patient matched in several fields is listed once.
                     if (!pacientes.Contains(pacienteId)) pacientes.Add(pacienteId);
@@ -206,7 +209,7 @@ namespace SelriVan.Features.Home
 
                 tx.Commit();
 
-                // A sample is added only when its number matches the typed text exactly.
+                // A sample is added only when its number matches the padded text exactly.
                 if (qbResults != null && qbResults.NumeroMuestra == numeroMuestra)
                 {
                     Model.MuestrasSearch.Add(qbResults);
