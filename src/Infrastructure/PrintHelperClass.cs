@@ -451,7 +451,7 @@ namespace SelriVan.Infrastructure
                     ms.Close();
                 }
             }
-            catch (NullReferenceException)
+            catch (ArgumentException)
             {
             }
 
