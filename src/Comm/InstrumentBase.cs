@@ -7,7 +7,6 @@ using SelriVan.Model;
 using SelriVan.Infrastructure;
 using SelriVan.Events;
 using System.IO;
-using SelriVan.Core.Services.Settings;
 using System.Text;
 
 namespace SelriVan.Comm
@@ -31,6 +30,8 @@ namespace SelriVan.Comm
         /// subclass must set it before data arrives.
         /// </summary>
         protected string FIN_DE_TRAMA;
+
+        protected const char STX = '\u0002', ETX = '\u0003', EOT = '\u0004', CR = '\r';
 
         protected int DEFAULT_DATABITS = 8;
         protected string DEFAULT_PORT = "COM1";
@@ -229,7 +230,7 @@ namespace SelriVan.Comm
             }
 
 
-            if (!receiveBuffer.ToString().EndsWith(FIN_DE_TRAMA))
+            if (!receiveBuffer.ToString().EndsWith(FIN_DE_TRAMA, StringComparison.Ordinal))
                 return;
 
 

@@ -279,6 +279,7 @@ namespace SelriVan.Comm.Astm
 
             var listaTrabajoAMuestras = ResolveType.Of<IListaTrabajoAMuestrasService>();
             listaTrabajoAMuestras.Transferir(this.trabajos);
+            this.trabajos.Clear();
         }
 
         public virtual void AnalizarMensaje(String message)
@@ -377,9 +378,8 @@ namespace SelriVan.Comm.Astm
                 // Try to find it by specimen
                 var index = this.trabajos.FindIndex(tr => tr.Muestra.Equals(resultado.Muestra) && tr.TecnicaId.Equals(resultado.TecnicaId));
 
-                // Always returns a new job, so this branch always appends one and index points to
-                // that new entry. The FindIndex result above is replaced.
-                var trabajo = this.GetTrabajoFromMuestraTecnica(resultado.Muestra, resultado.TecnicaId);
+                // A new job is appended only when none was found, and index then points to it.
+                var trabajo = index < 0 ? this.GetTrabajoFromMuestraTecnica(resultado.Muestra, resultado.TecnicaId) : null;
 
                 if (trabajo != null)
                 {

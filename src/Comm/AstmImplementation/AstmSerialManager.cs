@@ -64,12 +64,12 @@ namespace SelriVan.Comm.AstmImplementation
             }
             catch (System.IO.IOException exception)
             {
-                LogService.GetInstance().Error("Error inicalizando puerto " + port, exception);
+                LoggingService.Error("Error inicalizando puerto " + port, exception);
                 throw new SerialManagerException("Error inicializando puerto " + port + Environment.NewLine + exception.Message);
             }
             catch (UnauthorizedAccessException exception) // Already being used by another process
             {
-                LogService.GetInstance().Error("Error inicalizando puerto " + port, exception);
+                LoggingService.Error("Error inicalizando puerto " + port, exception);
                 throw new SerialManagerException("Error inicializando puerto " + port + Environment.NewLine + exception.Message);
             }
         }

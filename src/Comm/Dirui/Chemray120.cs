@@ -92,6 +92,7 @@ namespace SelriVan.Comm.Dirui {
 
             Hl7Message ackMessage = hl7message.GetAckMessage( null );
             string ack = ackMessage.GetMessageString();
+            sm.SendMessage( "\x0B" + ack + "\x1C\r", 1000 );
 
             string messageTypeValue = hl7message.msh.GetField( Hl7_MSH_Segment.Fields.MessageType );
 

@@ -101,8 +101,12 @@ namespace SelriVan.Comm.Dirui {
         }
 
         protected override void SendTestUnavailable( ASTM_RequestRecord requestRecord ) {
-            astm.SendMessage( Convert.ToString( ControlCode.ENQ ) );
-            astm.SendMessage( Convert.ToString( ControlCode.EOT ) );
+            astm.SendMessage( Convert.ToString( ControlCodes.ENQ ) );
+            astm.SendMessage( Convert.ToString( ControlCodes.EOT ) );
+        }
+
+        protected override String GetAstmRequestMessageFromTrabajos( DateTime desde, DateTime hasta ) {
+            return header.GetHeader() + new Dirui_RequestRecord( header.DelimiterChars, desde, hasta ).GetRecord() + header.GetTerminator();
         }
 
         protected override String GetAstmRequestMessageFromTrabajos( List<Trabajo> listaTrabajos ) {

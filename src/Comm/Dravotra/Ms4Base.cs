@@ -161,10 +161,8 @@ namespace SelriVan.Comm.Dravotra
 					trabajo.Resultado = lineasMesagge[i].Substring(5, 7);
                     if (!String.IsNullOrWhiteSpace(especie))
 						trabajo.Estado = String.Format(" ESPECIE: <{0}>", especie);
-                    // When both species and patient are present, the patient text overwrites the
-                    // species text in Estado.
                     if (!String.IsNullOrWhiteSpace(paciente))
-						trabajo.Estado = String.Format(" PACIENTE: <{0}>", paciente);
+						trabajo.Estado += String.Format(" PACIENTE: <{0}>", paciente);
 					trabajos.Add(trabajo);
 				}
 			}

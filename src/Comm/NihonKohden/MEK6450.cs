@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
-using SelriVan.Core.Services;
+using LoggingService = SelriVan.Core.Services.LoggingService;
 using SelriVan.Model;
 using SelriVan.Model.Services;
 using System.Text;
@@ -32,6 +32,7 @@ namespace SelriVan.Comm.NihonKohden
 
         public MEK6450()
         {
+            fb = DEFAULT_PARITY;
         }
 
         public override bool SupportsSendingData
@@ -79,7 +80,7 @@ namespace SelriVan.Comm.NihonKohden
             receiveBuffer.Append(message);
             // Only a chunk ending in ETX triggers processing. Any other chunk stays buffered until
             // a later chunk closes the message.
-            if (message.EndsWith('\u0003'.ToString()))
+            if (message.EndsWith('\u0003'.ToString(), StringComparison.Ordinal))
                 ExtractAndProcessMessages(receiveBuffer.ToString());
             else
                 return;
@@ -173,10 +174,10 @@ namespace SelriVan.Comm.NihonKohden
         protected virtual void ProcessMessage(string message)
         {
             List<Trabajo> trabajos = new List<Trabajo>();
-            // The parsed list is passed to the worklist as returned. Null is returned when there
-            // were too few lines.
+            // Null means the message had too few lines, so nothing is sent to the worklist.
             trabajos = ParseMessageInTrabajos(message);
-            ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(trabajos);
+            if (trabajos != null)
+                ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(trabajos);
         }
 
 

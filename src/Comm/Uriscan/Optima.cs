@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using SelriVan.Comm.Util;
 using SelriVan.Model;
 using SelriVan.Model.Services;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using SelriVan.Comm.Hl7;
-using SelriVan.Comm.Util;
 using SelriVan.Model;
 using SelriVan.Model.Services;
 
@@ -91,6 +90,7 @@ namespace SelriVan.Comm.Urit
         {
             var messageReceived = Hl7.Hl7.CreateMessageFrom(message);
             var msgOut = messageReceived.GetAckMessage(null).GetMessageString();
+            sm.SendMessage("\u000B" + msgOut + "\u001C\r", 1000);
             var msgTypeId = messageReceived.msh.GetField(Hl7_MSH_Segment.Fields.MessageType);
 
             switch (msgTypeId)

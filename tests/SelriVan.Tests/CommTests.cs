@@ -1,0 +1,426 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO.Ports;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using SelriVan.Comm;
+using SelriVan.Comm.AstmImplementation;
+using SelriVan.Comm.Dirui;
+using SelriVan.Comm.Dravotra;
+using SelriVan.Comm.Humastar;
+using SelriVan.Comm.Metrolab;
+using SelriVan.Comm.NihonKohden;
+using SelriVan.Infrastructure;
+using SelriVan.Model;
+using SelriVan.Model.Repositories;
+using Xunit;
+
+namespace SelriVan.Tests
+{
+	/// <summary>
+	/// Each driver is installed, enabled and activated as CommService does; the test then acts as
+	/// the analyzer on 127.0.0.1 or on a pseudo-terminal and reads the stored samples back.
+	/// </summary>
+	[Collection("Database")]
+	public class CommTests
+	{
+		const char STX = '\x02', ETX = '\x03', EOT = '\x04', ENQ = '\x05', ACK = '\x06', VT = '\x0B', FS = '\x1C', CR = '\r';
+
+		[Fact]
+		public void Astm_Cs240_GuardaLosResultadosDeCadaSesionSinReenviarLosAnteriores()
+		{
+			using (var pty = new Pty())
+			{
+				var codigos = Activar(new Cs240(), 0, pty.Path, "GLU", "UREA");
+				try
+				{
+					pty.Sesion(@"H|\^&", "P|1", "O|1|7001^1||^^^GLU", "R|1|^^^GLU|5.6|mmol/L", "R|2|^^^UREA|***", "L|1|N");
+					var resultados = Resultados("007001", 1);
+					Assert.Equal(5.6m, resultados[codigos[0]]);
+					Assert.False(resultados.ContainsKey(codigos[1]));
+
+					// Edited in the program after the first session: a later session must leave it alone.
+					CambiarResultado("007001", codigos[0], "77");
+					pty.Sesion(@"H|\^&", "P|1", "O|1|7002||^^^UREA", "R|1|^^^UREA|30", "L|1|N");
+					Assert.Equal(30m, Resultados("007002", 1)[codigos[1]]);
+					Assert.Equal(77m, Resultados("007001", 1)[codigos[0]]);
+				}
+				finally
+				{
+					AstmFSM_Factory.Reset();
+				}
+			}
+		}
+
+		[Fact]
+		public void Astm_Metrolab_RecibirPideLosResultadosDelRangoDeFechas()
+		{
+			using (var pty = new Pty())
+			{
+				var metrolab = new Metrolab();
+				Activar(metrolab, 0, pty.Path);
+				try
+				{
+					metrolab.Recibir(new DateTime(2024, 1, 5, 10, 30, 0), new DateTime(2024, 1, 6, 23, 59, 0));
+					Assert.Equal(ENQ, pty.Leer());
+					var tramas = new List<string>();
+					for (int i = 0; i < 3; i++)
+					{
+						pty.Escribir(ACK.ToString());
+						tramas.Add(pty.LeerTrama());
+					}
+					pty.Escribir(ACK.ToString());
+					Assert.Equal(EOT, pty.Leer());
+
+					foreach (var trama in tramas)
+					{
+						var cuerpo = trama.Substring(1, trama.Length - 5);
+						Assert.Equal(Checksum(cuerpo) + "\r\n", trama.Substring(trama.Length - 4));
+					}
+					Assert.StartsWith("\x02" + @"1H|\^&|||Software version 1.0|", tramas[0]);
+					Assert.StartsWith("\x02" + "2Q|1|ALL||ALL||20240105000000|20240106235900|", tramas[1]);
+					Assert.StartsWith("\x02" + "3L|1|c\r\x03", tramas[2]);
+				}
+				finally
+				{
+					AstmFSM_Factory.Reset();
+				}
+			}
+		}
+
+		[Fact]
+		public void Hl7_Chemray120_GuardaLosObxYContestaConAck()
+		{
+			int puerto = PuertoLibre();
+			var driver = new Chemray120();
+			var codigos = Activar(driver, puerto, null, "GLU", "UREA");
+			try
+			{
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, VT + "MSH|^~\\&|X||||20240105||ORU^R01|42|P|2.3.1\rPID|1||\rOBR|1||7101\rOBX|1|NM||GLU|5.6\rOBX|2|NM||UREA|30\r" + FS + CR);
+					var ack = Recibir(analizador);
+					Assert.StartsWith(VT + "MSH|", ack);
+					Assert.Contains("MSA|AA|42", ack);
+					Assert.EndsWith(FS.ToString() + CR, ack);
+				}
+				var resultados = Resultados("007101", 2);
+				Assert.Equal(5.6m, resultados[codigos[0]]);
+				Assert.Equal(30m, resultados[codigos[1]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void StxEtx_Ms4s_GuardaResultadosEspecieYPaciente()
+		{
+			string especie;
+			using (var session = BootStrapper.SessionFactory.OpenSession())
+			{
+				especie = session.QueryOver<Especie>().List().Select(e => e.Nombre)
+					.First(n => n == n.ToUpper() && n != Properties.Resources.Global_NotSpecified && n != Properties.Resources.Global_Unknown);
+			}
+			int puerto = PuertoLibre();
+			var driver = new Ms4s();
+			var codigos = Activar(driver, puerto, null, "WBC", "RBC");
+			try
+			{
+				var lineas = new[] { "0012", "", "1", especie, "", "", "", "", "", "7201", "REX", "", "WBC.  12.30  x", "RBC.   6.10  x" };
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, STX + string.Join(CR, lineas) + ETX);
+				}
+				var resultados = Resultados("007201", 2);
+				Assert.Equal(12.3m, resultados[codigos[0]]);
+				Assert.Equal(6.1m, resultados[codigos[1]]);
+				using (var session = BootStrapper.SessionFactory.OpenSession())
+				{
+					var muestra = session.QueryOver<Muestra>().Where(m => m.NumeroMuestra == "007201").SingleOrDefault();
+					Assert.Equal("REX", muestra.Paciente.Nombre);
+					Assert.Equal(especie, muestra.Paciente.Especie.Nombre);
+				}
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Eot_MScan2_JuntaLosTrozosHastaElEot()
+		{
+			int puerto = PuertoLibre();
+			var driver = new MScan2();
+			var codigos = Activar(driver, puerto, null, "GLU");
+			try
+			{
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, "MSCAN\rA\rB\rC\rID;7301\rD\rE\r");
+					Thread.Sleep(300);
+					Enviar(analizador, new string('=', 30) + "\rGLU;x;x;98\r" + EOT);
+				}
+				Assert.Equal(98m, Resultados("007301", 1)[codigos[0]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Humastar_GuardaCadaRegistro()
+		{
+			int puerto = PuertoLibre();
+			var driver = new HumastarH150();
+			var codigos = Activar(driver, puerto, null, "GLU");
+			try
+			{
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, "R 7401|a|b|c|d|e|f|g|GLU|x|5.4|" + CR);
+				}
+				Assert.Equal(5.4m, Resultados("007401", 1)[codigos[0]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Mek6450_DescartaUnMensajeCortoYGuardaElSiguientePorPosicion()
+		{
+			int puerto = PuertoLibre();
+			var driver = new MEK6450();
+			var codigos = Activar(driver, puerto, null, "WBC", "RBC");
+			var instrumento = ResolveType.Of<IInstrumentosRepository>().GetInstrumentoFromModel(10);
+			Assert.Equal((int)Parity.Even, instrumento.Paridad);
+			try
+			{
+				var orden = instrumento.Pruebas.Select(p => p.CodigoTecnicaInstrumento).ToList();
+				var lineas = new List<string> { ACK + "10000180120-0000", "7501" };
+				lineas.AddRange(orden.Select((c, i) => c == "WBC" ? "6.98" : c == "RBC" ? "3.73 H" : (i + 1).ToString()));
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, STX.ToString() + ACK + "x" + CR + "7500" + CR + "1.0" + ETX);
+					Thread.Sleep(300);
+					Enviar(analizador, STX + string.Join(CR, lineas) + ETX);
+				}
+				var resultados = Resultados("007501", 2);
+				Assert.Equal(6.98m, resultados[codigos[0]]);
+				Assert.Equal(3.73m, resultados[codigos[1]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Instalar_GuardaLaTablaQueTraduceLosCodigosDelAnalizador()
+		{
+			new Metrolab().Install();
+			var instrumento = ResolveType.Of<IInstrumentosRepository>().GetInstrumentoFromModel(1);
+			Assert.Equal("COLE", instrumento.GetPruebaSelriVan("COLEST"));
+			Assert.Equal("AT3", instrumento.GetPruebaSelriVan("ATINM"));
+			Assert.Equal("CK", instrumento.GetPruebaSelriVan("CK"));
+			Assert.Equal(string.Empty, instrumento.GetPruebaSelriVan("XYZ"));
+		}
+
+		[Fact]
+		public void CadaAnalizadorTieneSuImagen()
+		{
+			foreach (var tipo in CommHelper.GetAvailableInstruments(true))
+			{
+				var id = ((ModelIdAttribute)Attribute.GetCustomAttribute(tipo, typeof(ModelIdAttribute))).InstrumentId;
+				using (var imagen = CommHelper.GetInstrumentModel(id, new Instrumento()).GetImageStream())
+				{
+					Assert.True(imagen != null && imagen.Length > 0, tipo.Name);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Installs the driver, enables its row on the TCP port or serial port given, maps each
+		/// analyzer code to an existing test with the most decimals (returned in the same order) and
+		/// activates the driver.
+		/// </summary>
+		static string[] Activar(IInstrument driver, int tcpPort, string puerto, params string[] codigosAnalizador)
+		{
+			driver.Install();
+			string[] codigos;
+			using (var session = BootStrapper.SessionFactory.OpenSession())
+			using (var tx = session.BeginTransaction())
+			{
+				var instrumento = session.QueryOver<Instrumento>().Where(i => i.ModeloId == driver.ModelId).SingleOrDefault();
+				var otros = instrumento.Pruebas.Where(p => !codigosAnalizador.Contains(p.CodigoTecnicaInstrumento)).Select(p => p.CodigoTecnicaSelriVan).ToList();
+				codigos = session.QueryOver<Tecnica>().List().Where(t => string.IsNullOrEmpty(t.Formula) && !otros.Contains(t.Codigo))
+					.OrderByDescending(t => t.Decimales).Select(t => t.Codigo).Take(codigosAnalizador.Length).ToArray();
+				instrumento.Enabled = true;
+				instrumento.TcpPort = tcpPort;
+				instrumento.Puerto = puerto;
+				for (int i = 0; i < codigosAnalizador.Length; i++)
+				{
+					var prueba = instrumento.Pruebas.FirstOrDefault(p => p.CodigoTecnicaInstrumento == codigosAnalizador[i]);
+					if (prueba == null)
+					{
+						instrumento.Pruebas.Add(prueba = new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = codigosAnalizador[i] });
+					}
+					prueba.CodigoTecnicaSelriVan = codigos[i];
+				}
+				tx.Commit();
+			}
+			Assert.True(driver.ActivarComunicacion());
+			return codigos;
+		}
+
+		/// <summary>
+		/// Waits until the sample has at least the given number of results and reads them as
+		/// numbers, whichever decimal separator they were stored with.
+		/// </summary>
+		static Dictionary<string, decimal> Resultados(string numeroMuestra, int cuantos)
+		{
+			for (int intento = 0; ; intento++)
+			{
+				using (var session = BootStrapper.SessionFactory.OpenSession())
+				{
+					var muestra = session.QueryOver<Muestra>().Where(m => m.NumeroMuestra == numeroMuestra).SingleOrDefault();
+					if (muestra != null && muestra.Resultados.Count >= cuantos || intento == 100)
+					{
+						Assert.NotNull(muestra);
+						return muestra.Resultados.ToDictionary(r => r.Prueba.Codigo, r => decimal.Parse(r.ValorString.Replace(',', '.'), CultureInfo.InvariantCulture));
+					}
+				}
+				Thread.Sleep(100);
+			}
+		}
+
+		static void CambiarResultado(string numeroMuestra, string codigo, string valor)
+		{
+			using (var session = BootStrapper.SessionFactory.OpenSession())
+			using (var tx = session.BeginTransaction())
+			{
+				var muestra = session.QueryOver<Muestra>().Where(m => m.NumeroMuestra == numeroMuestra).SingleOrDefault();
+				muestra.Resultados.Single(r => r.Prueba.Codigo == codigo).ValorString = valor;
+				tx.Commit();
+			}
+		}
+
+		static int PuertoLibre()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int puerto = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return puerto;
+		}
+
+		static void Enviar(TcpClient cliente, string texto)
+		{
+			cliente.GetStream().Write(Encoding.Latin1.GetBytes(texto));
+		}
+
+		static string Recibir(TcpClient cliente)
+		{
+			var buffer = new byte[4096];
+			cliente.GetStream().ReadTimeout = 10000;
+			return Encoding.Latin1.GetString(buffer, 0, cliente.GetStream().Read(buffer, 0, buffer.Length));
+		}
+
+		static string Checksum(string texto)
+		{
+			return (texto.Sum(c => (byte)c) & 0xFF).ToString("X2");
+		}
+
+		/// <summary>
+		/// A pseudo-terminal: the driver opens Path as its serial port, the test reads and writes
+		/// the other end.
+		/// </summary>
+		sealed class Pty : IDisposable
+		{
+			readonly int master, slave;
+			readonly BlockingCollection<char> recibido = new BlockingCollection<char>();
+			public readonly string Path;
+
+			public Pty()
+			{
+				Assert.Equal(0, openpty(out master, out slave, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero));
+				var termios = new byte[256];
+				tcgetattr(slave, termios);
+				cfmakeraw(termios);
+				tcsetattr(slave, 0, termios);
+				Path = Marshal.PtrToStringAnsi(ptsname(master));
+				new Thread(() =>
+				{
+					var buffer = new byte[1024];
+					nint leidos;
+					while ((leidos = read(master, buffer, buffer.Length)) > 0)
+					{
+						for (int i = 0; i < leidos; i++) recibido.Add((char)buffer[i]);
+					}
+				}) { IsBackground = true }.Start();
+			}
+
+			public void Escribir(string texto)
+			{
+				var bytes = Encoding.Latin1.GetBytes(texto);
+				write(master, bytes, bytes.Length);
+			}
+
+			public char Leer()
+			{
+				Assert.True(recibido.TryTake(out char c, 20000), "no llega nada del programa");
+				return c;
+			}
+
+			public string LeerTrama()
+			{
+				var trama = new StringBuilder();
+				while (trama.Length == 0 || trama[trama.Length - 1] != '\n') trama.Append(Leer());
+				return trama.ToString();
+			}
+
+			/// <summary>
+			/// An ASTM E1381 session from the analyzer: ENQ, numbered frames with checksum, EOT;
+			/// each step waits for the program's ACK.
+			/// </summary>
+			public void Sesion(params string[] registros)
+			{
+				Escribir(ENQ.ToString());
+				Assert.Equal(ACK, Leer());
+				for (int i = 0; i < registros.Length; i++)
+				{
+					string trama = (i + 1) % 8 + registros[i] + CR + ETX;
+					Escribir(STX + trama + Checksum(trama) + "\r\n");
+					Assert.Equal(ACK, Leer());
+				}
+				Escribir(EOT.ToString());
+			}
+
+			public void Dispose()
+			{
+				close(slave);
+				close(master);
+			}
+
+			[DllImport("libc")] static extern int openpty(out int master, out int slave, IntPtr name, IntPtr termp, IntPtr winp);
+			[DllImport("libc")] static extern IntPtr ptsname(int fd);
+			[DllImport("libc")] static extern int tcgetattr(int fd, byte[] termios);
+			[DllImport("libc")] static extern int tcsetattr(int fd, int when, byte[] termios);
+			[DllImport("libc")] static extern void cfmakeraw(byte[] termios);
+			[DllImport("libc")] static extern nint read(int fd, byte[] buffer, nint count);
+			[DllImport("libc")] static extern nint write(int fd, byte[] buffer, nint count);
+			[DllImport("libc")] static extern int close(int fd);
+		}
+	}
+}
