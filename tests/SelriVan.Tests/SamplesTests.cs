@@ -52,10 +52,10 @@ namespace SelriVan.Tests
 		[Fact]
 		public void CalculatedResultsComeFromTheirFormula()
 		{
-			var m = Guardar("PERRO", DateTime.Now, "PT=6.8", "ALB=3.1", "GLOB=");
+			var m = Guardar("PERRO", DateTime.Now, "PROT=6.8", "ALBU=3.1", "GLOB=");
 			m.Recalcular();
 			Assert.Equal(3.7m.ToString("N1"), Valor(m, "GLOB"));
-			m.Resultados.Single(r => r.Prueba.Codigo == "ALB").ValorString = "";
+			m.Resultados.Single(r => r.Prueba.Codigo == "ALBU").ValorString = "";
 			m.Recalcular();
 			Assert.Equal("?", Valor(m, "GLOB"));
 		}
@@ -63,13 +63,13 @@ namespace SelriVan.Tests
 		[Fact]
 		public void ResultsAreGradedAgainstTheLimitsOfTheSpecies()
 		{
-			var m = Leer(Guardar("PERRO", DateTime.Now, "GLU=200", "UREA=30").NumeroMuestra);
-			var glu = m.ResultadosReport.Single(r => r.Prueba.Codigo == "GLU");
+			var m = Leer(Guardar("PERRO", DateTime.Now, "GLUC=200", "UREA=30").NumeroMuestra);
+			var glu = m.ResultadosReport.Single(r => r.Prueba.Codigo == "GLUC");
 			Assert.Equal(ResultadoStatus.Warning, glu.Estado);
 			Assert.Equal(ResultadoStatus.Normal, m.ResultadosReport.Single(r => r.Prueba.Codigo == "UREA").Estado);
 			Assert.Equal(100m, glu.LimitesGValor);
 			Assert.Equal(glu.Prueba.GetLimitesTexto(m.Especie.EspecieId), glu.LimitesTexto);
-			int gato = Leer(Guardar("GATO", DateTime.Now, "GLU=130").NumeroMuestra).Especie.EspecieId;
+			int gato = Leer(Guardar("GATO", DateTime.Now, "GLUC=130").NumeroMuestra).Especie.EspecieId;
 			Assert.Equal(ResultadoStatus.Normal, glu.Prueba.GetResultadoStatus(130, gato));
 			Assert.Equal(ResultadoStatus.Normal, glu.Prueba.GetResultadoStatus(-5));
 		}
@@ -93,19 +93,19 @@ namespace SelriVan.Tests
 			string numero = ResolveType.Of<IMuestrasRepository>().GetNextNumeroMuestra();
 			var trabajos = new List<Trabajo>
 			{
-				new Trabajo { Muestra = numero, TecnicaId = "PT", Resultado = "7.2", Estado = " ESPECIE: <gato>" },
-				new Trabajo { Muestra = numero, TecnicaId = "ALB", Resultado = "3.2", Estado = "" },
+				new Trabajo { Muestra = numero, TecnicaId = "PROT", Resultado = "7.2", Estado = " ESPECIE: <gato>" },
+				new Trabajo { Muestra = numero, TecnicaId = "ALBU", Resultado = "3.2", Estado = "" },
 				new Trabajo { Muestra = numero, TecnicaId = "GLOB", Resultado = "", Estado = "" },
 				new Trabajo { Muestra = numero, TecnicaId = "NOEXISTE", Resultado = "1", Estado = "" },
 			};
 			ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(trabajos);
 			var m = Leer(numero);
-			Assert.Equal(7.2m.ToString("N1"), Valor(m, "PT"));
+			Assert.Equal(7.2m.ToString("N1"), Valor(m, "PROT"));
 			Assert.Equal(4.0m.ToString("N1"), Valor(m, "GLOB"));
 			Assert.Equal(3, m.Resultados.Count);
 			Assert.Equal("GATO", m.Especie.Nombre);
 
-			ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(new List<Trabajo> { new Trabajo { Muestra = numero, TecnicaId = "PT", Resultado = "7.6", Estado = "" } });
+			ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(new List<Trabajo> { new Trabajo { Muestra = numero, TecnicaId = "PROT", Resultado = "7.6", Estado = "" } });
 			m = Leer(numero);
 			Assert.Equal(4.4m.ToString("N1"), Valor(m, "GLOB"));
 		}
@@ -114,7 +114,7 @@ namespace SelriVan.Tests
 		public void APatientNamedByTheAnalyzerWithoutSpeciesGetsTheUnspecifiedOne()
 		{
 			string numero = ResolveType.Of<IMuestrasRepository>().GetNextNumeroMuestra();
-			ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(new List<Trabajo> { new Trabajo { Muestra = numero, TecnicaId = "GLU", Resultado = "90", Estado = " PACIENTE: <Toby>" } });
+			ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(new List<Trabajo> { new Trabajo { Muestra = numero, TecnicaId = "GLUC", Resultado = "90", Estado = " PACIENTE: <Toby>" } });
 			var m = Leer(numero);
 			Assert.Equal("Toby", m.Paciente.Nombre);
 			Assert.Equal(Properties.Resources.Global_NotSpecified, m.Especie.Nombre);
@@ -124,7 +124,7 @@ namespace SelriVan.Tests
 		[Fact]
 		public void MergingJoinsTheResultsIntoTheFirstSampleOrSaysWhyNot()
 		{
-			var a = Guardar("PERRO", DateTime.Now, "GLU=90");
+			var a = Guardar("PERRO", DateTime.Now, "GLUC=90");
 			var b = Guardar("PERRO", DateTime.Now, "UREA=30");
 			using (var s = BootStrapper.SessionFactory.OpenSession())
 			using (var t = s.BeginTransaction())
@@ -132,8 +132,8 @@ namespace SelriVan.Tests
 				s.Get<Muestra>(b.MuestraId).Paciente = s.Get<Paciente>(a.Paciente.PacienteId);
 				t.Commit();
 			}
-			var gato = Guardar("GATO", DateTime.Now, "CREA=1");
-			var repetida = Guardar("PERRO", DateTime.Now, "GLU=91");
+			var gato = Guardar("GATO", DateTime.Now, "CREZ=1");
+			var repetida = Guardar("PERRO", DateTime.Now, "GLUC=91");
 			using (var s = BootStrapper.SessionFactory.OpenSession())
 			{
 				var servicio = new UnificarMuestrasService(s);
@@ -143,7 +143,7 @@ namespace SelriVan.Tests
 				Assert.Equal(a.MuestraId, unida.MuestraId);
 			}
 			var leida = Leer(a.NumeroMuestra);
-			Assert.Equal(new[] { "GLU", "UREA" }, leida.Resultados.Select(r => r.Prueba.Codigo).OrderBy(c => c));
+			Assert.Equal(new[] { "GLUC", "UREA" }, leida.Resultados.Select(r => r.Prueba.Codigo).OrderBy(c => c));
 			using (var s = BootStrapper.SessionFactory.OpenSession())
 				Assert.Null(s.Get<Muestra>(b.MuestraId));
 		}
@@ -151,7 +151,7 @@ namespace SelriVan.Tests
 		[Fact]
 		public void MergingSamplesOfDifferentClientsIsRefused()
 		{
-			var a = Guardar("PERRO", DateTime.Now, "GLU=90");
+			var a = Guardar("PERRO", DateTime.Now, "GLUC=90");
 			var b = Guardar("PERRO", DateTime.Now, "UREA=30");
 			using (var s = BootStrapper.SessionFactory.OpenSession())
 			using (var t = s.BeginTransaction())
@@ -167,16 +167,16 @@ namespace SelriVan.Tests
 		public void CorrectionFactorCountsWithoutChangingAndAppliesValueTimesAPlusB()
 		{
 			var dia = new DateTime(2020, 3, 4, 10, 0, 0);
-			var m = Guardar("PERRO", dia, "CREA=1.25");
-			var otra = Guardar("PERRO", dia.AddDays(3), "CREA=2");
-			var factor = new Factor { Test = Leer(m.NumeroMuestra).Resultados.Single(r => r.Prueba.Codigo == "CREA").Prueba, From = dia.Date, To = dia.Date, A = 20, B = -0.5m };
+			var m = Guardar("PERRO", dia, "CREZ=1.25");
+			var otra = Guardar("PERRO", dia.AddDays(3), "CREZ=2");
+			var factor = new Factor { Test = Leer(m.NumeroMuestra).Resultados.Single(r => r.Prueba.Codigo == "CREZ").Prueba, From = dia.Date, To = dia.Date, A = 20, B = -0.5m };
 			Assert.Equal(string.Format(Properties.Resources.CorrectionFactor_AffectedResults, 1), factor.ResultsAffectedCount);
-			Assert.Equal(1.25m.ToString("N2"), Valor(Leer(m.NumeroMuestra), "CREA"));
+			Assert.Equal(1.25m.ToString("N2"), Valor(Leer(m.NumeroMuestra), "CREZ"));
 
 			factor.Apply();
 
-			Assert.Equal(1m.ToString("N2"), Valor(Leer(m.NumeroMuestra), "CREA"));
-			Assert.Equal(2m.ToString("N2"), Valor(Leer(otra.NumeroMuestra), "CREA"));
+			Assert.Equal(1m.ToString("N2"), Valor(Leer(m.NumeroMuestra), "CREZ"));
+			Assert.Equal(2m.ToString("N2"), Valor(Leer(otra.NumeroMuestra), "CREZ"));
 			Assert.Equal(string.Format(Properties.Resources.CorrectionFactor_Formula, 1 + 20m / 100, -0.5m), factor.FormulaText);
 		}
 	}

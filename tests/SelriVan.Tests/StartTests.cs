@@ -30,7 +30,7 @@ namespace SelriVan.Tests
 			{
 				before = new[] { Count<Especie>(s), Count<Tecnica>(s), Count<Perfil>(s), Count<ValorReferencia>(s), Count<Report>(s), Count<Paciente>(s) };
 				Assert.Contains(s.QueryOver<Especie>().List(), e => e.Nombre == "PERRO");
-				Assert.Equal("[PT]-[ALB]", s.Get<Tecnica>("GLOB").Formula);
+				Assert.Equal("[PROT]-[ALBU]", s.Get<Tecnica>("GLOB").Formula);
 				Assert.Equal(4, s.Get<Perfil>("HEP").Tecnicas.Count);
 				Assert.NotNull(s.Get<Settings>(1));
 			}
@@ -94,7 +94,7 @@ namespace SelriVan.Tests
 
 			using (var s = BootStrapper.SessionFactory.OpenSession())
 			{
-				Assert.Equal("Glucosa", ResolveType.Of<ITecnicasRepository>().Get(s, "GLU").Nombre);
+				Assert.Equal("Glucosa", ResolveType.Of<ITecnicasRepository>().Get(s, "GLUC").Nombre);
 				Assert.Equal("Hemograma", ResolveType.Of<IPerfilesRepository>().Get(s, "HEM").Nombre);
 				Assert.Equal(Properties.Resources.Global_NotSpecified, ResolveType.Of<IEspeciesRepository>().GetUnknownEspecie(s).Nombre);
 			}
