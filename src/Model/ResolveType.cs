@@ -17,8 +17,9 @@ namespace SelriVan.Model
 		{
 			// Initialize the IoC
 			IoC = new WindsorContainer();
-			// Each interface maps to one implementation under Windsor's default lifestyle.
-			IoC.Register(Component.For<IEspeciesRepository>().ImplementedBy<EspeciesRepository>());
+			// Each interface maps to one implementation under Windsor's default lifestyle, but for the
+			// species repository, whose users dispose it: each of them gets its own.
+			IoC.Register(Component.For<IEspeciesRepository>().ImplementedBy<EspeciesRepository>().LifestyleTransient());
 			IoC.Register(Component.For<IInstrumentosRepository>().ImplementedBy<InstrumentosRepository>());
 			IoC.Register(Component.For<IRALVetSessionFactory>().ImplementedBy<BootStrapper>());
 			IoC.Register(Component.For<IClientesRepository>().ImplementedBy<ClientesRepository>());

@@ -100,5 +100,24 @@ namespace SelriVan.Tests
 			}
 			Assert.Contains("HEMATOLOGIA", ResolveType.Of<ITecnicasRepository>().Groups());
 		}
+
+		[Fact]
+		public void ASpeciesIsDeletedOnlyWhenNoReferenceValueUsesIt()
+		{
+			// The species screen disposes its repository when it is left; the next one still works.
+			ResolveType.Of<IEspeciesRepository>().Dispose();
+			var repos = ResolveType.Of<IEspeciesRepository>();
+			var nueva = new Especie { Nombre = "HURON" };
+			Especie perro;
+			using (var s = BootStrapper.SessionFactory.OpenSession())
+			using (var t = s.BeginTransaction())
+			{
+				s.Save(nueva);
+				t.Commit();
+				perro = s.QueryOver<Especie>().Where(e => e.Nombre == "PERRO").SingleOrDefault();
+			}
+			Assert.False(repos.DeleteEspecie(perro));
+			Assert.True(repos.DeleteEspecie(nueva));
+		}
 	}
 }
