@@ -30,7 +30,7 @@ namespace SelriVan.Model
 			IoC.Register(Component.For<IListaTrabajoAMuestrasService>().ImplementedBy<ListaTrabajoAMuestrasService>());
 			IoC.Register(Component.For<IReportsService>().ImplementedBy<ReportsService>());
 			IoC.Register(Component.For<IPopulateInitialDataService>().ImplementedBy<PopulateInitialDataService>());
-			IoC.Register(Component.For<IFactorCorreccionService>().ImplementedBy<FactorCorreccionService>());
+			IoC.Register(Component.For<IFactorCorreccionService>().ImplementedBy<FactorCorreccionService>().LifestyleTransient());
 		}
 
 		public static T Of<T>()

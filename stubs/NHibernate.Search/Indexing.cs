@@ -48,7 +48,7 @@ namespace NHibernate.Search.Store
 				if (!Writers.TryGetValue(folder, out writer))
 				{
 					writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(folder),
-						new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48)));
+						new IndexWriterConfig(LuceneVersion.LUCENE_48, new ClassicAnalyzer(LuceneVersion.LUCENE_48)));
 					writer.Commit();
 					Writers.Add(folder, writer);
 				}

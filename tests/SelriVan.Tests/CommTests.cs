@@ -207,7 +207,7 @@ namespace SelriVan.Tests
 			Assert.Equal((int)Parity.Even, instrumento.Paridad);
 			try
 			{
-				var orden = instrumento.Pruebas.Select(p => p.CodigoTecnicaInstrumento).ToList();
+				var orden = new[] { "WBC", "LY%", "MO%", "EO%", "GR%", "LY", "MO", "EO", "GR", "RBC", "HGB", "HCT", "MCV", "MCH", "MCHC", "RDW", "PLT", "PCT", "MPV", "PDW" };
 				var lineas = new List<string> { ACK + "10000180120-0000", "7501" };
 				lineas.AddRange(orden.Select((c, i) => c == "WBC" ? "6.98" : c == "RBC" ? "3.73 H" : (i + 1).ToString()));
 				using (var analizador = new TcpClient("127.0.0.1", puerto))

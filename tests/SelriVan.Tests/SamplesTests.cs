@@ -126,19 +126,23 @@ namespace SelriVan.Tests
 		{
 			var a = Guardar("PERRO", DateTime.Now, "GLUC=90");
 			var b = Guardar("PERRO", DateTime.Now, "UREA=30");
+			var gato = Guardar("GATO", DateTime.Now, "CREZ=1");
+			var repetida = Guardar("PERRO", DateTime.Now, "GLUC=91");
 			using (var s = BootStrapper.SessionFactory.OpenSession())
 			using (var t = s.BeginTransaction())
 			{
 				s.Get<Muestra>(b.MuestraId).Paciente = s.Get<Paciente>(a.Paciente.PacienteId);
+				s.Get<Muestra>(repetida.MuestraId).Paciente = s.Get<Paciente>(a.Paciente.PacienteId);
+				s.Get<Paciente>(a.Paciente.PacienteId).Cliente = new Cliente { Nombre = "Eva", Apellidos = "Sanz" };
 				t.Commit();
 			}
-			var gato = Guardar("GATO", DateTime.Now, "CREZ=1");
-			var repetida = Guardar("PERRO", DateTime.Now, "GLUC=91");
 			using (var s = BootStrapper.SessionFactory.OpenSession())
 			{
 				var servicio = new UnificarMuestrasService(s);
 				Assert.Throws<UnificarMuestrasService.DistintaEspecieException>(() => servicio.Unificar(new List<Muestra> { a, gato }));
 				Assert.Throws<UnificarMuestrasService.ResultadosRepetidosException>(() => servicio.Unificar(new List<Muestra> { a, repetida }));
+				// Resultados evicts a sample's patient, with its client, when it reads the sample again.
+				s.Evict(s.Get<Muestra>(a.MuestraId).Paciente);
 				var unida = servicio.Unificar(new List<Muestra> { a, b });
 				Assert.Equal(a.MuestraId, unida.MuestraId);
 			}
@@ -178,6 +182,16 @@ namespace SelriVan.Tests
 			Assert.Equal(1m.ToString("N2"), Valor(Leer(m.NumeroMuestra), "CREZ"));
 			Assert.Equal(2m.ToString("N2"), Valor(Leer(otra.NumeroMuestra), "CREZ"));
 			Assert.Equal(string.Format(Properties.Resources.CorrectionFactor_Formula, 1 + 20m / 100, -0.5m), factor.FormulaText);
+
+			// A later use starts from the values stored since, not from those it saw before.
+			using (var s = BootStrapper.SessionFactory.OpenSession())
+			using (var t = s.BeginTransaction())
+			{
+				s.Get<Muestra>(m.MuestraId).Resultados.Single().ValorString = 5m.ToString("N2");
+				t.Commit();
+			}
+			new Factor { Test = factor.Test, From = dia.Date, To = dia.Date, A = 0, B = 1 }.Apply();
+			Assert.Equal(6m.ToString("N2"), Valor(Leer(m.NumeroMuestra), "CREZ"));
 		}
 	}
 }

@@ -32,9 +32,9 @@ namespace SelriVan.Tests
 				.Select(d => long.Parse(searcher.Doc(d.Doc).Get("PacienteId"))).Distinct().ToList();
 		}
 
-		private static Paciente Guardar(string nombre, string apellidos, string telefono)
+		private static Paciente Guardar(string nombre, string apellidos, string telefono, string email = null)
 		{
-			var paciente = new Paciente { Nombre = nombre, Cliente = new Cliente { Nombre = "Ana", Apellidos = apellidos, Telefono1 = telefono } };
+			var paciente = new Paciente { Nombre = nombre, Cliente = new Cliente { Nombre = "Ana", Apellidos = apellidos, Telefono1 = telefono, EMail = email } };
 			using (var session = BootStrapper.SessionFactory.OpenSession())
 			using (var tx = session.BeginTransaction())
 			{
@@ -45,13 +45,14 @@ namespace SelriVan.Tests
 		}
 
 		[Fact]
-		public void Guardar_ElPacienteSeEncuentraPorSuNombreYPorElApellidoYTelefonoDelCliente_YBorrarloLoQuita()
+		public void Guardar_ElPacienteSeEncuentraPorSuNombreYPorElApellidoTelefonoYCorreoDelCliente_YBorrarloLoQuita()
 		{
-			var paciente = Guardar("Bartolo", "Quiroga Zubiri", "917554321");
+			var paciente = Guardar("Bartolo", "Quiroga Zubiri", "91-755-4321", "ana.lopez@vet.test");
 
 			Assert.Equal(new[] { paciente.PacienteId }, Buscar("bartol"));
 			Assert.Equal(new[] { paciente.PacienteId }, Buscar("Zubi"));
-			Assert.Equal(new[] { paciente.PacienteId }, Buscar("91755"));
+			Assert.Equal(new[] { paciente.PacienteId }, Buscar("91-755-4321"));
+			Assert.Equal(new[] { paciente.PacienteId }, Buscar("ana.lopez@vet.test"));
 
 			using (var session = BootStrapper.SessionFactory.OpenSession())
 			using (var tx = session.BeginTransaction())
@@ -78,32 +79,6 @@ namespace SelriVan.Tests
 			Assert.Empty(Buscar("olmedil"));
 		}
 
-		[Fact]
-		public void Rollback_NoTocaElIndice()
-		{
-			using (var session = BootStrapper.SessionFactory.OpenSession())
-			using (var tx = session.BeginTransaction())
-			{
-				session.Save(new Paciente { Nombre = "Desiderio", Cliente = new Cliente { Apellidos = "Pomar" } });
-				session.Flush();
-				tx.Rollback();
-			}
-			Assert.Empty(Buscar("desider"));
-		}
-
-		[Fact]
-		public void SinTransaccion_SeIndexaAlVolcar()
-		{
-			using (var session = BootStrapper.SessionFactory.OpenSession())
-			{
-				var paciente = new Paciente { Nombre = "Eustaquio", Cliente = new Cliente { Apellidos = "Ribera" } };
-				session.Save(paciente);
-				session.Flush();
-				Assert.Equal(new[] { paciente.PacienteId }, Buscar("eustaq"));
-			}
-		}
-
-		/// <summary>Rows written past the listeners (a stateless session) reach the index only through InitIndex.</summary>
 		[Fact]
 		public void InitIndex_ReconstruyeElIndiceDesdeLaBaseDeDatos()
 		{

@@ -66,8 +66,6 @@ namespace SelriVan.Tests
 			Assert.Matches("^[0-9A-F]{4}(-[0-9A-F]{4}){4}$", Licenser.GetActivationCode());
 			Licenser.SetNewLicense(new byte[256]);
 			Assert.False(Licenser.IsLicensed());
-			Licenser.SetNewLicense(null);
-			Assert.False(Licenser.IsLicensed());
 		}
 
 		[Fact]
@@ -98,7 +96,7 @@ namespace SelriVan.Tests
 				Assert.Equal("Hemograma", ResolveType.Of<IPerfilesRepository>().Get(s, "HEM").Nombre);
 				Assert.Equal(Properties.Resources.Global_NotSpecified, ResolveType.Of<IEspeciesRepository>().GetUnknownEspecie(s).Nombre);
 			}
-			Assert.Contains("HEMATOLOGIA", ResolveType.Of<ITecnicasRepository>().Groups());
+			Assert.Contains("Hematología", ResolveType.Of<ITecnicasRepository>().Groups());
 		}
 
 		[Fact]

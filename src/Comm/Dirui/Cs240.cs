@@ -101,8 +101,8 @@ namespace SelriVan.Comm.Dirui {
         }
 
         protected override void SendTestUnavailable( ASTM_RequestRecord requestRecord ) {
-            astm.SendMessage( Convert.ToString( ControlCodes.ENQ ) );
-            astm.SendMessage( Convert.ToString( ControlCodes.EOT ) );
+            astm.SendMessage( Convert.ToString( (char)ControlCodes.ENQ ) );
+            astm.SendMessage( Convert.ToString( (char)ControlCodes.EOT ) );
         }
 
         protected override String GetAstmRequestMessageFromTrabajos( DateTime desde, DateTime hasta ) {

@@ -19,8 +19,9 @@ namespace SelriVan.Model.Mappings {
 			Map(x => x.Prefix);
 
 			// Each test row holds the key, and tests removed from the list are deleted with the
-			// instrument.
-			HasMany(x => x.Pruebas).Inverse().Cascade.AllDeleteOrphan();
+			// instrument. The rows come back in the order they were entered, which the drivers
+			// that read results by position rely on.
+			HasMany(x => x.Pruebas).Inverse().Cascade.AllDeleteOrphan().OrderBy("rowid");
 		}
 	}
 

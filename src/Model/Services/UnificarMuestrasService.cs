@@ -28,13 +28,13 @@ namespace SelriVan.Model.Services
             muestrasOriginalesAUnificar.ForEach(m => muestrasAUnificar.Add(session.Get<Muestra>(m.MuestraId)));
             
             var especie = muestrasAUnificar.First().Especie;
-            // Species and client are compared with ==, so the check depends on how those entities
-            // define equality.
-            var igualEspecie = muestrasAUnificar.TrueForAll(m => m.Especie == especie);
+            // Species and client are compared by their ids, since the samples' entities may have
+            // been loaded in different sessions.
+            var igualEspecie = muestrasAUnificar.TrueForAll(m => m.Especie?.EspecieId == especie?.EspecieId);
             if (igualEspecie == false) throw new DistintaEspecieException();
 
             var cliente = muestrasAUnificar.First().Cliente;
-            var igualCliente = muestrasAUnificar.TrueForAll(m => m.Cliente == cliente);
+            var igualCliente = muestrasAUnificar.TrueForAll(m => m.Cliente?.ClienteId == cliente?.ClienteId);
             if (igualCliente == false) throw new DistintoClienteException();
 
             // Counts how often each test code appears across all samples. A code seen more than
