@@ -108,11 +108,13 @@ namespace SelriVan.Infrastructure
 		}
 
 		/// <summary>
-		/// A null item (nothing selected) or one of another type is not passed on.
+		/// A null item (nothing selected) is passed on only to a handler whose parameter defaults to null;
+		/// one of another type is not passed on.
 		/// </summary>
 		private static void Call(IPresenter presenter, MethodInfo method, object item)
 		{
-			if (method.GetParameters()[0].ParameterType.IsInstanceOfType(item))
+			ParameterInfo parameter = method.GetParameters()[0];
+			if (parameter.ParameterType.IsInstanceOfType(item) || (item == null && parameter.HasDefaultValue))
 				method.Invoke(presenter, BindingFlags.DoNotWrapExceptions, null, new[] {item}, null);
 		}
 

@@ -92,8 +92,8 @@ namespace SelriVan.Features.Resultados
                 res.Muestra.Recalcular();
                 using (var tx = Session.BeginTransaction())
                 {
-                    // Saves the instance held in the list; IndexOf returns -1, and the indexer
-                    // throws, if the sample is not in the current day.
+                    // Saves the instance held in the list; the grid shows only the sample selected
+                    // in that list, so IndexOf finds it.
                     Session.Save(Model.Muestras[Model.Muestras.IndexOf(res.Muestra)]);
 
                     tx.Commit();
@@ -394,9 +394,10 @@ namespace SelriVan.Features.Resultados
             Infrastructure.Presenters.Show(NavigationService, "EditMuestra", (item as Muestra).MuestraId);
         }
 
-        public void OnMuestrasListBoxSelected(object item)
+        public void OnMuestrasListBoxSelected(object item = null)
         {
-            // Any selection enables delete and print; the grid and comments show the selected sample.
+            // Any selection enables delete and print; the grid and comments show the selected sample,
+            // and an empty selection (item null) clears them.
             Model.AllowDeleting.Value = View.MuestrasList.Muestras.SelectedItems.Count > 0;
             Model.SelectedMuestra.Value = item as Muestra;
         }
