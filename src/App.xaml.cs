@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Windows;
+using System.Windows.Markup;
 using SelriVan.Comm;
 using SelriVan.Infrastructure;
 
@@ -14,6 +16,10 @@ namespace SelriVan
             base.OnStartup(e);
 
             BootStrapper.Initialize();
+            // Bindings read and show numbers and dates in the culture InitializeLanguage set, not
+            // WPF's default en-US; this must run before any window is created.
+            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
+                new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
             CommService.GetInstance().RegisterInstruments();
 
             // The main window's presenter opens Home in its BasicInitialization.
