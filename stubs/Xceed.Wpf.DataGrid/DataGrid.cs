@@ -3,6 +3,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
@@ -110,6 +111,30 @@ namespace Xceed.Wpf.DataGrid
 
 	public class Row : DataGridRow
 	{
+		/// <summary>
+		/// WPF's own row template without row details, and with a cells presenter that makes each cell a DataCell.
+		/// </summary>
+		private static readonly ControlTemplate RowTemplate = (ControlTemplate) XamlReader.Parse(
+			@"<ControlTemplate TargetType='DataGridRow' xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'
+			                   xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' xmlns:xcdg='clr-namespace:Xceed.Wpf.DataGrid;assembly=Xceed.Wpf.DataGrid'>
+				<Border Background='{TemplateBinding Background}' BorderBrush='{TemplateBinding BorderBrush}' BorderThickness='{TemplateBinding BorderThickness}' SnapsToDevicePixels='True'>
+					<SelectiveScrollingGrid>
+						<SelectiveScrollingGrid.ColumnDefinitions>
+							<ColumnDefinition Width='Auto' />
+							<ColumnDefinition Width='*' />
+						</SelectiveScrollingGrid.ColumnDefinitions>
+						<xcdg:DataCellsPresenter Grid.Column='1' SnapsToDevicePixels='{TemplateBinding SnapsToDevicePixels}' />
+						<DataGridRowHeader SelectiveScrollingGrid.SelectiveScrollingOrientation='Vertical'
+						                   Visibility='{Binding HeadersVisibility, ConverterParameter={x:Static DataGridHeadersVisibility.Row}, Converter={x:Static DataGrid.HeadersVisibilityConverter}, RelativeSource={RelativeSource AncestorType=DataGrid}}' />
+					</SelectiveScrollingGrid>
+				</Border>
+			</ControlTemplate>");
+
+		public Row()
+		{
+			Template = RowTemplate;
+		}
+
 		public CellCollection Cells
 		{
 			get { return new CellCollection(this); }
@@ -155,6 +180,14 @@ namespace Xceed.Wpf.DataGrid
 		public bool MoveFocus(TraversalRequest request)
 		{
 			return element.MoveFocus(request);
+		}
+	}
+
+	public class DataCellsPresenter : DataGridCellsPresenter
+	{
+		protected override DependencyObject GetContainerForItemOverride()
+		{
+			return new DataCell();
 		}
 	}
 
