@@ -58,10 +58,14 @@ namespace SelriVan.Features.EditCliente
                 tx.Commit();
             };
 
-            // An id with no stored row gives a blank patient, so saving creates a new one.
+            // An id with no stored row gives a blank patient of the "not specified" species, so
+            // saving creates a new one.
             if (paciente == null)
             {
-                paciente = new Paciente();
+                using (var reposEspecies = ResolveType.Of<IEspeciesRepository>())
+                {
+                    paciente = new Paciente() { Especie = reposEspecies.GetUnknownEspecie(Session) };
+                }
             }
 			
 			Model = new Model {
