@@ -81,10 +81,13 @@ namespace SelriVan.Features.Email
             String filePathZip = Path.Combine(Path.GetTempPath(), muestra.NumeroMuestra + ".zip");
             try
             {
-                PrintHelperClass.ExportRSSPrint(reportId,
+                if (!PrintHelperClass.ExportRSSPrint(reportId,
                     filePath,
                     "Muestra",
-                    muestras);
+                    muestras))
+                {
+                    return;
+                }
             }
             catch (Exception ex)
             {
