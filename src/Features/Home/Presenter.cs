@@ -53,7 +53,7 @@ namespace SelriVan.Features.Home
 
         void PrintContext_Click(object sender, RoutedEventArgs e)
         {
-            OnPrint();
+            OnPrint(sender == View.SearchMuestras.PrintContext ? View.SearchMuestras.Muestras : View.RecentMuestras.Muestras);
         }
 
         void NuevaMuestraContext_Click(object sender, RoutedEventArgs e)
@@ -70,13 +70,12 @@ namespace SelriVan.Features.Home
             Presenters.Show(NavigationService, "EditMuestra", muestra);
         }
 
-        public void OnPrint()
+        public void OnPrint(System.Windows.Controls.ListBox lista)
         {
             var muestras = new List<Muestra>();
 
-            // Prints the selection from the recent list only, including when the menu is opened
-            // from the search list.
-            foreach (var item in View.RecentMuestras.Muestras.SelectedItems)
+            // Prints the selection of the list whose menu was opened.
+            foreach (var item in lista.SelectedItems)
             {
                 muestras.Add(item as Muestra);
             }
