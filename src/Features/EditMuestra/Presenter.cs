@@ -112,6 +112,7 @@ namespace SelriVan.Features.EditMuestra
                 {
                     var muestra = this.Session.QueryOver<Muestra>()
                         .Fetch(f => f.Paciente).Eager
+                        .Fetch(f => f.Especie).Eager
                         .Fetch(f => f.Resultados).Eager
                         .Where(x => x.MuestraId == muestraId).SingleOrDefault<Muestra>();
 

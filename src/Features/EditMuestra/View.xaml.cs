@@ -33,8 +33,8 @@ namespace SelriVan.Features.EditMuestra
         }
 
         /// <summary>
-        /// Delete in the sample's Pruebas list runs DelPrueba's command, which removes the selected
-        /// tests.
+        /// Shared by both Pruebas and PruebasDisponibles. Delete runs DelPrueba's command with
+        /// whichever list fired as its parameter.
         /// </summary>
         private void ListBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {

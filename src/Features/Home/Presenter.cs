@@ -132,11 +132,11 @@ namespace SelriVan.Features.Home
             Model.MuestrasSearch.Clear();
 
             long textoNumerico = 0;
-            // A purely numeric text is tried first as a sample number, padded with zeros as sample
-            // numbers are stored. If no sample matches, the text falls through to the patient search.
+            // A purely numeric text is tried first as a sample number. If no sample matches, the
+            // text falls through to the patient search.
             if (long.TryParse(Model.SearchString, out textoNumerico))
             {
-                SearchNumeroMuestra(Model.SearchString.PadLeft(PropertyService.Get<int>("NumeroMuestraLength", 6), '0'));
+                SearchNumeroMuestra(Model.SearchString);
                 if (Model.MuestrasSearch.Count > 0) return;
             }
 
@@ -208,7 +208,7 @@ namespace SelriVan.Features.Home
 
                 tx.Commit();
 
-                // A sample is added only when its number matches the padded text exactly.
+                // A sample is added only when its number matches the typed text exactly.
                 if (qbResults != null && qbResults.NumeroMuestra == numeroMuestra)
                 {
                     Model.MuestrasSearch.Add(qbResults);
