@@ -74,7 +74,13 @@ namespace SelriVan.Features.EditPrueba
             {
                 isEditing = true;
             }
-            Model = new Model { Tecnica = tecnica, ValoresReferencia = new ObservableCollection<ValorReferencia>(tecnica.ValoresReferencia), Especies = Model.Especies, AllowEditing = Model.AllowEditing };
+            Model = new Model
+            {
+                Tecnica = tecnica,
+                ValoresReferencia = new ObservableCollection<ValorReferencia>(tecnica.ValoresReferencia),
+                Especies = Model.Especies,
+                AllowEditing = Model.AllowEditing
+            };
             Model.AllowEditing.Value = true;
             View.TecnicasForm.Codigo.IsEnabled = false;
         }

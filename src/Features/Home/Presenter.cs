@@ -147,29 +147,31 @@ namespace SelriVan.Features.Home
             // Do Lucene search
             // The index is read from the folder BootStrapper writes it to.
             var directory = Lucene.Net.Store.FSDirectory.Open(System.IO.Path.Combine(PropertyService.Get<string>("IndexFolderName", BootStrapper.GetDefaultIndexFolder()), "Paciente"));
-            using var reader = DirectoryReader.Open(directory);
-            IndexSearcher searcher = new IndexSearcher(reader);
-            MultiFieldQueryParser queryParser = new MultiFieldQueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_48,
-                new string[] { "Nombre", "NumeroIdentificacion", "Cliente_Nombre", "Cliente_Apellidos", "Cliente_Telefono1", "Cliente_Telefono2", "Cliente_EMail"}, new SimpleAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48));
-            // Leading wildcards are allowed so text typed by the user that begins with * still
-            // parses.
-            queryParser.AllowLeadingWildcard = true;
-
-            // The appended * turns the last term into a prefix match, so "gar" also finds
-            // "garcia".
-            var query = queryParser.Parse(Model.SearchString + "*");
-            // Every hit: the searcher caps the count at the number of documents.
-            var searchHits = searcher.Search(query, int.MaxValue).ScoreDocs;
-
-            if (searchHits.Length > 0)
+            using (var reader = DirectoryReader.Open(directory))
             {
-                for(int i=0; i < searchHits.Length; i++)
-                {
-                    // Each hit must hold a numeric PacienteId field, or long.Parse throws.
-                    long pacienteId = long.Parse(searcher.Doc(searchHits[i].Doc).Get("PacienteId"));
+                IndexSearcher searcher = new IndexSearcher(reader);
+                MultiFieldQueryParser queryParser = new MultiFieldQueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_48,
+                    new string[] { "Nombre", "NumeroIdentificacion", "Cliente_Nombre", "Cliente_Apellidos", "Cliente_Telefono1", "Cliente_Telefono2", "Cliente_EMail"}, new SimpleAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48));
+                // Leading wildcards are allowed so text typed by the user that begins with * still
+                // parses.
+                queryParser.AllowLeadingWildcard = true;
 
-                    // A patient matched in several fields is listed once.
-                    if (!pacientes.Contains(pacienteId)) pacientes.Add(pacienteId);
+                // The appended * turns the last term into a prefix match, so "gar" also finds
+                // "garcia".
+                var query = queryParser.Parse(Model.SearchString + "*");
+                // Every hit: the searcher caps the count at the number of documents.
+                var searchHits = searcher.Search(query, int.MaxValue).ScoreDocs;
+
+                if (searchHits.Length > 0)
+                {
+                    for(int i=0; i < searchHits.Length; i++)
+                    {
+                        // Each hit must hold a numeric PacienteId field, or long.Parse throws.
+                        long pacienteId = long.Parse(searcher.Doc(searchHits[i].Doc).Get("PacienteId"));
+
+                        // A patient matched in several fields is listed once.
+                        if (!pacientes.Contains(pacienteId)) pacientes.Add(pacienteId);
+                    }
                 }
             }
 
