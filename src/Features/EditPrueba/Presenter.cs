@@ -169,7 +169,7 @@ namespace SelriVan.Features.EditPrueba
                     transaction.Rollback();
                     // Only a unique-key failure on Codigo gets a message; any other failure is
                     // rolled back silently and caught here.
-                    if (ex.InnerException != null && ex.InnerException.Message.Contains("Codigo is not unique"))
+                    if (ex.InnerException != null && ex.InnerException.Message.Contains("UNIQUE constraint failed: Tecnicas.Codigo"))
                     {
                         MessageBox.Show("El código de la prueba ya está usado", "No se puede guardar la prueba", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
