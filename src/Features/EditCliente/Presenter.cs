@@ -59,12 +59,13 @@ namespace SelriVan.Features.EditCliente
             };
 
             // An id with no stored row gives a blank patient of the "not specified" species, so
-            // saving creates a new one.
+            // saving creates a new one. The species is this session's instance, the one the
+            // species list holds.
             if (paciente == null)
             {
                 using (var reposEspecies = ResolveType.Of<IEspeciesRepository>())
                 {
-                    paciente = new Paciente() { Especie = reposEspecies.GetUnknownEspecie(Session) };
+                    paciente = new Paciente() { Especie = Session.Get<Especie>(reposEspecies.GetUnknownEspecie(Session).EspecieId) };
                 }
             }
 			
