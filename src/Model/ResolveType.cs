@@ -18,7 +18,8 @@ namespace SelriVan.Model
 			// Initialize the IoC
 			IoC = new WindsorContainer();
 			// Each interface maps to one implementation under Windsor's default lifestyle, but for the
-			// species repository, whose users dispose it: each of them gets its own.
+			// species repository, whose users dispose it, and the correction-factor service, whose
+			// session would otherwise keep the values of its first use: each of their users gets its own.
 			IoC.Register(Component.For<IEspeciesRepository>().ImplementedBy<EspeciesRepository>().LifestyleTransient());
 			IoC.Register(Component.For<IInstrumentosRepository>().ImplementedBy<InstrumentosRepository>());
 			IoC.Register(Component.For<IRALVetSessionFactory>().ImplementedBy<BootStrapper>());
