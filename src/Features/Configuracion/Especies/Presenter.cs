@@ -80,18 +80,28 @@ namespace SelriVan.Features.Configuracion.Especies
             // Back is disabled before saving, so a second click cannot start another save while
             // this one runs.
             this.AllowGoBack.Value = false;
-            using (var t = this.Session.BeginTransaction())
+            try
             {
-                // Every species is saved, edited or not. This includes new ones added through
-                // OnCreateNew.
-                foreach (var esp in Model.Especies)
+                using (var t = this.Session.BeginTransaction())
                 {
-                    this.Session.Save(esp);
+                    // Every species is saved, edited or not. This includes new ones added through
+                    // OnCreateNew.
+                    foreach (var esp in Model.Especies)
+                    {
+                        this.Session.Save(esp);
+                    }
+
+                    t.Commit();
+
+                    EventPublisher.Publish<EspecieUpdated>(new EspecieUpdated(), this);
                 }
-
-                t.Commit();
-
-                EventPublisher.Publish<EspecieUpdated>(new EspecieUpdated(), this);
+            }
+            catch (System.Exception ex)
+            {
+                // A failed save is reported and Back is enabled again, so the user can retry.
+                this.AllowGoBack.Value = true;
+                System.Windows.MessageBox.Show(ex.Message, "No se pueden guardar las especies", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                return;
             }
 
             // Navigation happens only after the commit, so an exception while saving keeps the
