@@ -146,7 +146,7 @@ namespace SelriVan.Features.Home
 
             // Do Lucene search
             // The index is read from the folder BootStrapper writes it to.
-            var directory = Lucene.Net.Store.FSDirectory.Open(System.IO.Path.Combine(PropertyService.Get<string>("IndexFolderName", BootStrapper.GetDefaultIndexFolder()), "Paciente"));
+            using (var directory = Lucene.Net.Store.FSDirectory.Open(System.IO.Path.Combine(PropertyService.Get<string>("IndexFolderName", BootStrapper.GetDefaultIndexFolder()), "Paciente")))
             using (var reader = DirectoryReader.Open(directory))
             {
                 IndexSearcher searcher = new IndexSearcher(reader);
@@ -158,7 +158,17 @@ namespace SelriVan.Features.Home
 
                 // The appended * turns the last term into a prefix match, so "gar" also finds
                 // "garcia".
-                var query = queryParser.Parse(Model.SearchString + "*");
+                Query query;
+                try
+                {
+                    query = queryParser.Parse(Model.SearchString + "*");
+                }
+                catch (ParseException)
+                {
+                    // Text that is not a valid query, such as an unbalanced bracket or quote.
+                    MessageBox.Show("El texto de búsqueda no es válido. Compruebe los paréntesis, corchetes y comillas.", Properties.Resources.Home_SearchSamples, MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 // Every hit: the searcher caps the count at the number of documents.
                 var searchHits = searcher.Search(query, int.MaxValue).ScoreDocs;
 
