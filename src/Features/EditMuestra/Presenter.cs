@@ -416,6 +416,7 @@ namespace SelriVan.Features.EditMuestra
                 {
                     transaction.Rollback();
                     LoggingService.Error("Error intentando guardar una muestra", e);
+                    MessageBox.Show(e.Message, "No se puede guardar la muestra", MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
             }
