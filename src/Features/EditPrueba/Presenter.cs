@@ -167,11 +167,15 @@ namespace SelriVan.Features.EditPrueba
                 catch (Exception ex)
                 {
                     transaction.Rollback();
-                    // Only a unique-key failure on Codigo gets a message; any other failure is
-                    // rolled back silently and caught here.
+                    // A unique-key failure on Codigo gets its own message; any other failure shows
+                    // the error itself.
                     if (ex.InnerException != null && ex.InnerException.Message.Contains("UNIQUE constraint failed: Tecnicas.Codigo"))
                     {
                         MessageBox.Show("El código de la prueba ya está usado", "No se puede guardar la prueba", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
+                    else
+                    {
+                        MessageBox.Show(ex.Message, "No se puede guardar la prueba", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
