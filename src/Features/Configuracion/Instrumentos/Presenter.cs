@@ -53,13 +53,14 @@ namespace SelriVan.Features.Configuracion.Instrumentos
 
                 foreach (var instrumento in instrumentos)
                 {
-                    // CacheOption OnLoad reads the whole stream during EndInit, so the image does
-                    // not depend on the stream staying open after this loop.
+                    // CacheOption OnLoad reads the whole stream during EndInit, so the stream is
+                    // closed right after it.
                     var bi = new BitmapImage();
                     bi.BeginInit();
                     bi.StreamSource = CommHelper.GetInstrumentModel(instrumento.ModeloId, instrumento).GetImageStream();
                     bi.CacheOption = BitmapCacheOption.OnLoad;
                     bi.EndInit();
+                    bi.StreamSource.Dispose();
 
                     instrumento.InstrumentImage = bi;
                 }
