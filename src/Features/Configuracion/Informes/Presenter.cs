@@ -176,7 +176,11 @@ namespace SelriVan.Features.Configuracion.Informes
                 }
                 catch (Exception ex)
                 {
-                    tx.Rollback();
+                    // A failure after the commit (in SetDefault) has nothing left to roll back.
+                    if (!tx.WasCommitted)
+                    {
+                        tx.Rollback();
+                    }
                     LoggingService.Error("Informes.OnAdd Exception" + ex.Message + Environment.NewLine + (ex.InnerException != null ? ex.InnerException.Message : string.Empty));
                 }
             }
