@@ -126,6 +126,11 @@ namespace SelriVan.Features.Resultados
             switch (m.Action)
             {
                 case UpdateAction.Added:
+                    // A sample dated on another day does not belong to the day shown.
+                    if (m.Fecha.Date != dateLoaded.Date)
+                    {
+                        break;
+                    }
                     using (var tx = Session.BeginTransaction())
                 {
                     var mp = Session.Get<Muestra>(m.Id);
