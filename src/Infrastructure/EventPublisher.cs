@@ -13,6 +13,10 @@ namespace SelriVan.Infrastructure
 		private static readonly IDictionary<Type, List<Action<object>>> Subscribers =
 			new Dictionary<Type, List<Action<object>>>();
 
+		// The presenter behind each stored wrapper, whose own target is a closure.
+		private static readonly IDictionary<Action<object>, object> Targets =
+			new Dictionary<Action<object>, object>();
+
 		public static void Publish<T>(T eventToPublish, IPresenter publishedBy = null)
 		{
 			List<Action<object>> actions;
@@ -21,13 +25,13 @@ namespace SelriVan.Infrastructure
 			{
 				if (!Subscribers.TryGetValue(typeof (T), out actions))
 					return;
+				// A presenter never receives an event it published itself. The copy lets handlers
+				// register or unregister while it runs.
+				actions = actions.FindAll(action => Targets[action] != publishedBy);
 			}
 
 			foreach (Action<object> action in actions)
 			{
-				// A presenter never receives an event it published itself.
-				if (action.Target == publishedBy)
-					continue;
 				action(eventToPublish);
 			}
 		}
@@ -57,6 +61,7 @@ namespace SelriVan.Infrastructure
 				// The wrapper is stored, so the Disposed hook removes exactly this entry. The
 				// handler's target must be an IPresenter.
 				actions.Add(_action);
+				Targets[_action] = action.Target;
 			}
 		}
 
@@ -70,6 +75,7 @@ namespace SelriVan.Infrastructure
 					return;
 
 				actions.Remove(action);
+				Targets.Remove(action);
 			}
 		}
 	}
