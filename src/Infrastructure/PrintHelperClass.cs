@@ -260,6 +260,7 @@ namespace SelriVan.Infrastructure
             catch (ScriptException e)
             {
                 ProcessScriptException(e);
+                return false;
             }
 
             // Exportar el documento en formato PDF
@@ -394,6 +395,8 @@ namespace SelriVan.Infrastructure
             if (rptManager == null)
                 rptManager = new ReportManager();
 
+            try {
+
             foreach (KeyValuePair<Object, String> source in reportSources)
             {
                 rptManager.DataSources.Add(source.Value, source.Key);
@@ -430,8 +433,10 @@ namespace SelriVan.Infrastructure
                 PrintReportSlot(reportSlot);
             }
 
-            ClearReportManager();
-
+            }
+            finally {
+                ClearReportManager();
+            }
         }
 
         /// <summary>
@@ -445,11 +450,9 @@ namespace SelriVan.Infrastructure
 
             try
             {
-                using (System.IO.Stream ms = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("SelriVan.images." + nombre))
-                {
-                    imagen = Image.FromStream(ms);
-                    ms.Close();
-                }
+                // The image reads from its stream for as long as it lives, so the stream is left open.
+                System.IO.Stream ms = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("SelriVan.images." + nombre);
+                imagen = Image.FromStream(ms);
             }
             catch (ArgumentException)
             {
