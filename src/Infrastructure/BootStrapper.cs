@@ -90,7 +90,10 @@ namespace SelriVan.Infrastructure
             if (databaseFileNotExists)
             {
                 SchemaExport schemaExport = new SchemaExport(BootStrapper.SavedConfig);
-                schemaExport.Execute(true, true, false, BootStrapper.SessionFactory.OpenSession().Connection, null);
+                using (var session = BootStrapper.SessionFactory.OpenSession())
+                {
+                    schemaExport.Execute(true, true, false, session.Connection, null);
+                }
                 ResolveType.Of<IPopulateInitialDataService>().ImportData();
                 InitIndex();
             }
@@ -165,27 +168,30 @@ namespace SelriVan.Infrastructure
         {
             bool done = false;
             int offset = 0;
-            var fullTextSession = Search.CreateFullTextSession(BootStrapper.SessionFactory.OpenSession());
-            do
+            using (var session = BootStrapper.SessionFactory.OpenSession())
             {
-                using (var tx = fullTextSession.BeginTransaction())
+                var fullTextSession = Search.CreateFullTextSession(session);
+                do
                 {
-                    //fetch all objects
-                    var items = fullTextSession.CreateCriteria(typeof(T))
-                        .SetFirstResult(offset)
-                        .SetMaxResults(500)
-                        .List<T>();
-                    foreach (T item in items)
+                    using (var tx = fullTextSession.BeginTransaction())
                     {
-                        fullTextSession.Index(item);
-                    }
+                        //fetch all objects
+                        var items = fullTextSession.CreateCriteria(typeof(T))
+                            .SetFirstResult(offset)
+                            .SetMaxResults(500)
+                            .List<T>();
+                        foreach (T item in items)
+                        {
+                            fullTextSession.Index(item);
+                        }
 
-                    tx.Commit();
-                    offset += 500;
-                    if (items.Count < 500)
-                        done = true;
-                }
-            } while (!done);
+                        tx.Commit();
+                        offset += 500;
+                        if (items.Count < 500)
+                            done = true;
+                    }
+                } while (!done);
+            }
         }
 
         /// <summary>
