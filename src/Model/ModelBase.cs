@@ -19,9 +19,9 @@ namespace SelriVan.Model
         {
             get
             {
-                // IsValid reflects only the field most recently queried; each call resets it and
-                // checks that field alone.
-                _isValid = true;
+                // IsValid reflects the whole object: it is false while any field breaks a
+                // constraint, whichever field was queried.
+                _isValid = new ValidatorEngine().Validate(this).Length == 0;
                 // Validates the whole object but returns only the first message for columnName, or
                 // null if none.
                 var result = new ValidatorEngine().Validate(this)

@@ -81,6 +81,7 @@ namespace SelriVan.Tests
 			Assert.NotNull(perfil["PerfilId"]);
 			Assert.False(perfil.IsValid);
 			Assert.Null(perfil["Nombre"]);
+			Assert.False(perfil.IsValid);
 			var valor = new ValorReferencia { MinValor = 10, MaxValor = 5 };
 			Assert.Equal("Los límites son incorrectos", valor["AreLimitsOk"]);
 			valor.MaxValor = 10;
