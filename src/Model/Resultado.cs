@@ -214,7 +214,7 @@ namespace SelriVan.Model
 			if (that == null) return false;
 
 			// Two results are equal when their tests are equal, whatever their values.
-			return this.Prueba.Equals(that.Prueba);
+			return object.Equals(this.Prueba, that.Prueba);
 		}
 
 		public override int GetHashCode()
@@ -224,7 +224,6 @@ namespace SelriVan.Model
 			{
 				hash = (hash * 7) + this.Prueba.GetHashCode();
 			}
-			hash = (hash * 7) + this.Prueba.GetHashCode();
 			return hash;
 		}
 	}

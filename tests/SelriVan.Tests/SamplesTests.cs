@@ -89,6 +89,12 @@ namespace SelriVan.Tests
 		}
 
 		[Fact]
+		public void ResultsWhoseTestIsNotSetYetGoInASet()
+		{
+			Assert.Single(new HashSet<Resultado> { new Resultado(), new Resultado() });
+		}
+
+		[Fact]
 		public void AnalyzerResultsLandInTheSample()
 		{
 			string numero = ResolveType.Of<IMuestrasRepository>().GetNextNumeroMuestra();
