@@ -180,6 +180,7 @@ namespace SelriVan.Tests
 			var dia = new DateTime(2020, 3, 4, 10, 0, 0);
 			var m = Guardar("PERRO", dia, "CREZ=1.25");
 			var otra = Guardar("PERRO", dia.AddDays(3), "CREZ=2");
+			var manana = Guardar("PERRO", dia.Date.AddDays(1), "CREZ=2");
 			var factor = new Factor { Test = Leer(m.NumeroMuestra).Resultados.Single(r => r.Prueba.Codigo == "CREZ").Prueba, From = dia.Date, To = dia.Date, A = 20, B = -0.5m };
 			Assert.Equal(string.Format(Properties.Resources.CorrectionFactor_AffectedResults, 1), factor.ResultsAffectedCount);
 			Assert.Equal(1.25m.ToString("N2"), Valor(Leer(m.NumeroMuestra), "CREZ"));
@@ -188,6 +189,7 @@ namespace SelriVan.Tests
 
 			Assert.Equal(1m.ToString("N2"), Valor(Leer(m.NumeroMuestra), "CREZ"));
 			Assert.Equal(2m.ToString("N2"), Valor(Leer(otra.NumeroMuestra), "CREZ"));
+			Assert.Equal(2m.ToString("N2"), Valor(Leer(manana.NumeroMuestra), "CREZ"));
 			Assert.Equal(string.Format(Properties.Resources.CorrectionFactor_Formula, 1 + 20m / 100, -0.5m), factor.FormulaText);
 
 			// A later use starts from the values stored since, not from those it saw before.

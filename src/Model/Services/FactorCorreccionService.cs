@@ -98,7 +98,7 @@ namespace SelriVan.Model.Services
             if (ValidDates())
             {
                 // The upper bound is midnight after Hasta, so the whole last day is included. For
-                // Desde 3 Mar and Hasta 5 Mar the range is 3 Mar 00:00 to 6 Mar 00:00.
+                // Desde 3 Mar and Hasta 5 Mar the range is 3 Mar 00:00 to 6 Mar 00:00, the latter left out.
                 ListaMuestrasToCorrect = GetResultadosCorreccion(Tecnica, desde.Date, hasta.Date.AddDays(1));
             }
             return ListaMuestrasToCorrect;
@@ -110,7 +110,7 @@ namespace SelriVan.Model.Services
                 // Consulta jerarquica jerarquica teniendo en el where la prueba (resultado)
                 IList<Muestra> resultados = _session.CreateCriteria<Muestra>()
                     .CreateAlias("Resultados", "r", NHibernate.SqlCommand.JoinType.InnerJoin)
-                    .Add(Restrictions.Between("Fecha", desde, hasta))
+                    .Add(Restrictions.Ge("Fecha", desde)).Add(Restrictions.Lt("Fecha", hasta))
                     .Add(Restrictions.Eq("r.Prueba.Codigo", tecnica))
                     .SetFetchMode("Resultados", FetchMode.Eager)
                     .List<Muestra>();
