@@ -104,9 +104,9 @@ namespace SelriVan.Model
 
 		public override string ToString()
 		{
-			// Positive B prints as "+ 1.5" and zero as "+ 0"; the negative section allows only two
-			// decimals, so B = -1.234 shows "- 1.23".
-			return string.Format("Nuevo valor = (valor actual * {0}) {1:+ #.###;- #.##;+ 0}", _a, _b);
+			// Positive B prints as "+ 1.5", negative as "- 1.234" and zero as "+ 0", up to three
+			// decimals.
+			return string.Format("Nuevo valor = (valor actual * {0}) {1:+ #.###;- #.###;+ 0}", _a, _b);
 		}
 	}
 }
