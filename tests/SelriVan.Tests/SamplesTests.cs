@@ -112,7 +112,8 @@ namespace SelriVan.Tests
 			Assert.Equal(3, m.Resultados.Count);
 			Assert.Equal("GATO", m.Especie.Nombre);
 
-			ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(new List<Trabajo> { new Trabajo { Muestra = numero, TecnicaId = "PROT", Resultado = "7.6", Estado = "" } });
+			// A job with no sample number is skipped.
+			ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(new List<Trabajo> { new Trabajo { Muestra = null, TecnicaId = "GLUC", Resultado = "1", Estado = "" }, new Trabajo { Muestra = numero, TecnicaId = "PROT", Resultado = "7.6", Estado = "" } });
 			m = Leer(numero);
 			Assert.Equal(4.4m.ToString("N1"), Valor(m, "GLOB"));
 		}

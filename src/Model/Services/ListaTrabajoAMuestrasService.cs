@@ -39,14 +39,13 @@ namespace SelriVan.Model.Services
       }
       public List<Trabajo> Transferir(List<Trabajo> trabajosATransferir)
       {
-         var session = sessionFactory.Create();
+         using var session = sessionFactory.Create();
 
-         // Blank sample numbers are skipped. A null sample number on any entry throws inside
-         // Equals further down.
+         // Blank sample numbers, null ones included, are skipped.
          foreach (var numeroMuestra in trabajosATransferir.Select(t => t.Muestra).Distinct())
          {
             if (string.IsNullOrWhiteSpace(numeroMuestra)) continue;
-            var trabajosDeLaMuestra = trabajosATransferir.Where(t => t.Muestra.Equals(numeroMuestra));
+            var trabajosDeLaMuestra = trabajosATransferir.Where(t => t.Muestra == numeroMuestra);
             // SingleOrDefault throws if two stored samples share this number.
             var muestra = session.QueryOver<Muestra>().Where(m => m.NumeroMuestra == numeroMuestra).SingleOrDefault();
             if (muestra == null)
@@ -107,7 +106,6 @@ namespace SelriVan.Model.Services
             
          }
          session.Flush();
-         session.Dispose();
 
          return null;
       }
@@ -177,12 +175,13 @@ namespace SelriVan.Model.Services
       private Especie GetEspecieFromTrabajoEstado(Trabajo trabajo)
       {
           Especie especie = null;
-          // The first bracketed value in Estado is taken as the species name and upper-cased
-          // before lookup. A missing '<' gives i = 0, which the check still allows.
-          int i = trabajo.Estado.IndexOf('<');
-          int j = trabajo.Estado.IndexOf('>');
+          // The first bracketed value after "ESPECIE" is taken as the species name and upper-cased
+          // before lookup. A missing '<' gives i = 0, which fails the check below.
+          int e = trabajo.Estado.IndexOf("ESPECIE");
+          int i = trabajo.Estado.IndexOf('<', e);
+          int j = trabajo.Estado.IndexOf('>', e);
           i++;
-          if (i < 0 || j < 0 || j < i)
+          if (i <= 0 || j < 0 || j < i)
               return especie;
 
           var nombreEspecie = trabajo.Estado.Substring(i, j - i).Trim().ToUpper();
