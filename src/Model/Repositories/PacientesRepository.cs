@@ -14,12 +14,11 @@ namespace SelriVan.Model.Repositories {
 
 		public Paciente GetDefaultPatient(NHibernate.ISession session) {
 			Paciente result = null;
-			// The transaction is on the given session while the query runs on this repository's
-			// own session.
+			// The query runs in the given session, inside its transaction.
 			using (var tx = session.BeginTransaction()) {
-				result = _session.CreateCriteria<Paciente>()
+				result = session.CreateCriteria<Paciente>()
 							.Add(Restrictions.Eq("Nombre", SelriVan.Properties.Resources.Global_Unknown))
-							.Add(Restrictions.Eq("Especie", _reposEspecies.GetUnknownEspecie(_session)))
+							.Add(Restrictions.Eq("Especie", _reposEspecies.GetUnknownEspecie(session)))
 							.SetFirstResult(0)
 							.UniqueResult<Paciente>();
 				tx.Commit();
