@@ -250,6 +250,142 @@ namespace SelriVan.Tests
 			}
 		}
 
+		[Fact]
+		public void StxEtx_Ms4sCreadoConSuInstrumento_DetectaElFinDeTrama()
+		{
+			int puerto = PuertoLibre();
+			var driver = new Ms4s(new Instrumento());
+			var codigos = Activar(driver, puerto, null, "WBC");
+			try
+			{
+				var lineas = new[] { "0012", "", "1", "", "", "", "", "", "", "7202", "", "", "WBC.  12.30  x" };
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, STX + string.Join(CR, lineas) + ETX);
+				}
+				Assert.Equal(12.3m, Resultados("007202", 1)[codigos[0]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Metrolab_OrdenLlevaLosCodigosDeSusPruebas()
+		{
+			Assert.Contains("|^^^GLUC\\^^^UREA|", new Metrolab2300_OrderRecord("Metrolab", @"|\^&", "7001", new List<string> { "GLUC", "UREA" }).GetRecord());
+			Assert.Contains("|^^^GLUC|", new Metrolab2300_OrderRecord("Metrolab", @"|\^&", "7001", "GLUC").GetRecord());
+		}
+
+		[Fact]
+		public void Cs240_OrdenConTipoDeMuestraTrasElPunto()
+		{
+			Assert.Contains("7001.SU", new Cs240ConOrden().Orden("7001.SU"));
+		}
+
+		class Cs240ConOrden : Cs240
+		{
+			public string Orden(string muestra)
+			{
+				return CreateOrderRecord("Dirui_CS240", @"|\^&", muestra, "GLU").GetRecord();
+			}
+		}
+
+		[Fact]
+		public void Hl7_Mnchip_UnFsSueltoAntesDelMensajeNoLoBloquea()
+		{
+			int puerto = PuertoLibre();
+			var driver = new Comm.Mnchip.Mnchip();
+			var codigos = Activar(driver, puerto, null, "GLU");
+			try
+			{
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, FS + "" + VT + "MSH|^~\\&|X||||20240105||ORU^R01|43|P|2.3.1\rPID|1||7601\rOBR|1||7601\rOBX|1|NM||GLU|5.6\r" + FS + CR);
+					Assert.Contains("MSA|AA|43", Recibir(analizador));
+				}
+				Assert.Equal(5.6m, Resultados("007601", 1)[codigos[0]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Hl7_Mnchip_UnMensajeQueFallaNoSeRepiteConLosSiguientes()
+		{
+			int puerto = PuertoLibre();
+			var driver = new Comm.Mnchip.Mnchip();
+			var codigos = Activar(driver, puerto, null, "GLU");
+			try
+			{
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, VT + "MSH|^~\\&|X||||20240105||ORU^R01|44|P|2.3.1\rOBX|1|NM||GLU|1\r" + FS + CR);
+					Recibir(analizador);
+				}
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, VT + "MSH|^~\\&|X||||20240105||ORU^R01|45|P|2.3.1\rPID|1||7602\rOBR|1||7602\rOBX|1|NM||GLU|6.1\r" + FS + CR);
+					Assert.Contains("MSA|AA|45", Recibir(analizador));
+				}
+				Assert.Equal(6.1m, Resultados("007602", 1)[codigos[0]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Mek6318_DescartaUnMensajeDeUnaLineaYGuardaElSiguiente()
+		{
+			int puerto = PuertoLibre();
+			var driver = new MEK6318();
+			var codigos = Activar(driver, puerto, null, "WBC");
+			try
+			{
+				var lineas = new[] { "x", "7701", "6.5", "3.69", "8.7", "26.3", "71", "23.6", "33.1", "232" };
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, STX + "x" + ETX);
+					Thread.Sleep(300);
+					Enviar(analizador, STX + string.Join(CR, lineas) + ETX);
+				}
+				Assert.Equal(6.5m, Resultados("007701", 1)[codigos[0]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Mek6450_DescartaUnMensajeDeUnaLineaYGuardaElSiguiente()
+		{
+			int puerto = PuertoLibre();
+			var driver = new MEK6450();
+			var codigos = Activar(driver, puerto, null, "WBC");
+			try
+			{
+				var lineas = new List<string> { "x", "7502" };
+				lineas.AddRange(Enumerable.Range(1, 20).Select(i => i == 1 ? "6.98" : i.ToString()));
+				using (var analizador = new TcpClient("127.0.0.1", puerto))
+				{
+					Enviar(analizador, STX + "x" + ETX);
+					Thread.Sleep(300);
+					Enviar(analizador, STX + string.Join(CR, lineas) + ETX);
+				}
+				Assert.Equal(6.98m, Resultados("007502", 1)[codigos[0]]);
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
 		/// <summary>
 		/// Installs the driver, enables its row on the TCP port or serial port given, maps each
 		/// analyzer code to an existing test with the most decimals (returned in the same order) and

@@ -78,9 +78,9 @@ namespace SelriVan.Comm.Dirui {
                     return;
                 }
                 message = hl7messages.Substring( orgIndex, endIndex - orgIndex );
+                receiveBuffer = receiveBuffer.Substring( endIndex + 1 ); // +1 to remove character '\x1C'
                 ProcessHl7Message( message );
                 orgIndex = orgIndex - 1;
-                receiveBuffer = receiveBuffer.Substring( endIndex + 1 ); // +1 to remove character '\x1C'
                                                                          // Puede ser que el buffer tenga más de un mensaje completo.
                 ExtractMessagesInBuffer();
 

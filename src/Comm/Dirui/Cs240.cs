@@ -64,7 +64,7 @@ namespace SelriVan.Comm.Dirui {
                                                     "UREA", "UREA"
                                                 };
 
-        private static Dictionary<string, string> specimenDescriptors;
+        private static Dictionary<string, string> specimenDescriptors = new Dictionary<string, string>();
 
         public Cs240() {
         }

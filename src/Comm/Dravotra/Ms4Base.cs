@@ -9,7 +9,7 @@ namespace SelriVan.Comm.Dravotra
 	public class Ms4Base : InstrumentBase
 	{
 		protected readonly Instrumento instrumento;
-		public Ms4Base(Instrumento instrumento)
+		public Ms4Base(Instrumento instrumento) : this()
 		{
 			this.instrumento = instrumento;
 		}
@@ -61,11 +61,8 @@ namespace SelriVan.Comm.Dravotra
 				// after it are not processed.
 				if (singleMessage == null)
 				{
-					if (receiveBuffer != null)
-					{
-						OnLogMessage(
-							"Message received not recongnized se descarta:\n " + fullMessage);
-					}
+					OnLogMessage(
+						"Message received not recongnized se descarta:\n " + fullMessage);
 					return;
 
 				}

@@ -24,8 +24,8 @@ namespace SelriVan.Comm.Hl7 {
             fieldDelimiter = delimiterDefinition[0];
             componentDelimiter = delimiterDefinition[1];
             repeatDelimiter = delimiterDefinition[2];
-            subcomponentDelimiter = delimiterDefinition[3];
-            escapeDelimiter = delimiterDefinition[4];
+            escapeDelimiter = delimiterDefinition[3];
+            subcomponentDelimiter = delimiterDefinition[4];
         }
 
         protected void InitFields() {

@@ -290,8 +290,8 @@ namespace SelriVan.Comm.Metrolab
             String universalTestId = String.Empty;
             foreach (var tecnicaId in tecnicasId)
             {
-                String tecnicaInstrumento = String.Empty;
-                universalTestId += componentDelimiter + componentDelimiter + componentDelimiter + tecnicaInstrumento + repeatDelimiter;
+                String tecnicaInstrumento = tecnicaId;
+                universalTestId += "" + componentDelimiter + componentDelimiter + componentDelimiter + tecnicaInstrumento + repeatDelimiter;
             }
             // Removes the trailing repeat delimiter, so the field does not end with an empty
             // repetition.
@@ -308,8 +308,8 @@ namespace SelriVan.Comm.Metrolab
             SetField(Fields.ActionCode, "A");
 
             String universalTestId = String.Empty;
-            String tecnicaInstrumento = String.Empty;
-            universalTestId = componentDelimiter + componentDelimiter + componentDelimiter + tecnicaInstrumento + repeatDelimiter;
+            String tecnicaInstrumento = tecnicaId;
+            universalTestId = "" + componentDelimiter + componentDelimiter + componentDelimiter + tecnicaInstrumento + repeatDelimiter;
             // Same trimming as in the list constructor, applied to a single test entry.
             universalTestId = universalTestId.Substring(0, universalTestId.Length - 1);
             SetField(Fields.UniversalTestId, universalTestId);

@@ -134,15 +134,14 @@ namespace SelriVan.Comm.Mnchip
             if (iSB >= 0)
             {
                 iSB++;
-                int iEB = buffer.IndexOf(EB);
-                // Also returns when an FS comes before the first VT, which leaves the buffer
-                // unchanged.
+                int iEB = buffer.IndexOf(EB, iSB);
+                // An FS before the first VT is skipped; the search starts after the VT.
                 if (iEB < iSB)
                     return;
                 message = buffer.Substring(iSB, iEB - iSB);
-                ProcessHl7Message(message);
-                // remove processed message
+                // remove the message before processing it, so one that throws is not kept
                 receiveBuffer = receiveBuffer.Substring(iEB + 1);
+                ProcessHl7Message(message);
                 // Recurses once per complete frame, so several frames in one chunk are all
                 // processed.
                 ExtractMessagesInBuffer();

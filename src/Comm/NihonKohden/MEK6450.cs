@@ -81,11 +81,18 @@ namespace SelriVan.Comm.NihonKohden
             // Only a chunk ending in ETX triggers processing. Any other chunk stays buffered until
             // a later chunk closes the message.
             if (message.EndsWith('\u0003'.ToString(), StringComparison.Ordinal))
-                ExtractAndProcessMessages(receiveBuffer.ToString());
+                try
+                {
+                    ExtractAndProcessMessages(receiveBuffer.ToString());
+                }
+                finally
+                {
+                    // Reset only after processing, so a partial message is never discarded between
+                    // chunks, and also when processing throws, so a bad message is not kept.
+                    receiveBuffer = null;
+                }
             else
                 return;
-            // Reset only after processing, so a partial message is never discarded between chunks.
-            receiveBuffer = null;
         }
 
 
@@ -233,7 +240,6 @@ namespace SelriVan.Comm.NihonKohden
             // next line. Trim removes it.
             string[] lineas = msg.Split('\r');
             int muestraId = 0; //--> 0 muestra no existe en SelriVan
-            string sampleNo = lineas[1].Trim();
             // One line per configured test plus the header lines. For example, the default table
             // of 20 tests with lineaPrimerResultado 2 needs at least 22 lines.
             var totalLineasEsperadas = instrumentInstance.Pruebas.Count + lineaPrimerResultado;
@@ -243,6 +249,7 @@ namespace SelriVan.Comm.NihonKohden
                 return null;
 	            
             }
+            string sampleNo = lineas[1].Trim();
 
             int iLinea = 0;
             foreach (var prueba in instrumentInstance.Pruebas)
