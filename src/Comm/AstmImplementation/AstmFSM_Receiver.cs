@@ -80,11 +80,18 @@ namespace SelriVan.Comm.AstmImplementation
         public override void ReceiveFrame(string frame)
         {
             ResetTimeOut();
+            timeOut = new Timer(TimeOutNoFramesReceivedCallback, null, TIME_OUT_NO_FRAMES, -1);
 
             if (!CheckSumFrameIsValid(frame) || !FrameNumberIsValid(frame))
             {
                 LoggingService.Error(string.Format("AstmFSM_Receiver - Error Checksum o FrameNumber: {0}", frame));
                 serialManager.SendCode(ControlCodes.NAK);
+                return;
+            }
+            // A repeat of the previous frame (its ACK was lost) is acknowledged again, not kept twice.
+            if (frame[0] - '0' != expectedFrame)
+            {
+                serialManager.SendCode(ControlCodes.ACK);
                 return;
             }
             AddFrameToMessage(frame);
