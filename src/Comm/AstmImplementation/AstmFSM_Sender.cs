@@ -126,12 +126,13 @@ namespace SelriVan.Comm.AstmImplementation
             List<string> frames = new List<string>();
             StringBuilder resultFrame = null;
             int currentFrame = 1;
+            // A record longer than 240 characters goes out in several frames; all but its last end in ETB.
             for (int i = 0; i <= lines.Length - 2; i++)
+            for (int start = 0; start == 0 || start < lines[i].Length; start += 240)
             {
-                if (lines[i].Length > 240)
-                    continue;
+                bool last = start + 240 >= lines[i].Length;
                 resultFrame = new StringBuilder(300);
-                resultFrame.Append(currentFrame.ToString() + lines[i] +"\r" + '\x0003');
+                resultFrame.Append(currentFrame.ToString() + lines[i].Substring(start, Math.Min(240, lines[i].Length - start)) + (last ? "\r\x0003" : "\x0017"));
                 String checksumText = AstmFSM.CalcCheckSum(resultFrame.ToString());
                 resultFrame.Append(checksumText);
                 resultFrame.Append('\r');
