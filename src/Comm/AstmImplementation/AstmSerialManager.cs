@@ -137,6 +137,8 @@ namespace SelriVan.Comm.AstmImplementation
             if (received == false)
             {
                 receivedBuffer += frame;
+                // Bytes ahead of STX are noise and are dropped.
+                receivedBuffer = receivedBuffer.Substring(Math.Max(0, receivedBuffer.IndexOf((char)ControlCodes.STX)));
 
                 // A frame is complete when it has more than 5 chars, starts with STX and ends with
                 // CR LF. Until then the buffer keeps growing.
