@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using SelriVan.Core.Services.LoggingService;
 
@@ -16,7 +17,7 @@ namespace SelriVan.Comm.AstmImplementation
         public event EventHandler<EventArgs> MessageSent;
         public event EventHandler<EventArgs> InstrumentOnline;
         public event EventHandler<AstmStatusEventArgs> AstmStateChanged;
-        static readonly Dictionary<int, AstmState> states = new Dictionary<int, AstmState>();
+        static readonly ConcurrentDictionary<int, AstmState> states = new ConcurrentDictionary<int, AstmState>();
 
         private AstmState state
         {
@@ -30,7 +31,7 @@ namespace SelriVan.Comm.AstmImplementation
             set
             {
                 if (!states.ContainsKey(this.GetHashCode()))
-                    states.Add(GetHashCode(), value);
+                    states.TryAdd(GetHashCode(), value);
                 else states[GetHashCode()] = value;
             }
         }
