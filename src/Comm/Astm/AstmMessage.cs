@@ -11,8 +11,8 @@ namespace SelriVan.Comm.Astm
 
         /// <summary>
         /// Splits on CR and attaches each record to the latest parent above it: O to the last P, R
-        /// to the last O, C to whatever record comes right before it. Orphaned O, R or C records
-        /// are dropped.
+        /// to the last O, C to the O or R record before it, past any comments in between. Orphaned
+        /// O, R or C records are dropped.
         /// </summary>
         public AstmMessage(String message)
         {
@@ -82,7 +82,13 @@ namespace SelriVan.Comm.Astm
                             {
                                 break;
                             }
-                            switch (records[recordIndex - 1][0])
+                            // Comments in a row all belong to the record before the first of them.
+                            var previous = recordIndex - 1;
+                            while (previous > 0 && records[previous][0] == 'C')
+                            {
+                                previous--;
+                            }
+                            switch (records[previous][0])
                             {
                                 case 'O':
                                     commentIndex++;
