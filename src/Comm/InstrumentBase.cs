@@ -190,8 +190,8 @@ namespace SelriVan.Comm
         }
 
         /// <summary>
-        /// Closes through the factory by key so the shared port table is also cleaned; sm itself is
-        /// not cleared.
+        /// Closes through the factory by key so the shared port table is also cleaned; sm is cleared
+        /// so that activating again opens the port anew.
         /// </summary>
         protected bool StopSerialManager()
         {
@@ -200,6 +200,7 @@ namespace SelriVan.Comm
                 try
                 {
                     SerialManagerFactory.ReleaseSerialManager(instrumentInstance.GetCommData());
+                    sm = null;
                     OnLogMessage("Desconectado de " + instrumentInstance.GetCommData().port);
                     return true;
                 }

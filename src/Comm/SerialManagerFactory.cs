@@ -50,10 +50,10 @@ namespace SelriVan.Comm
             }
             else if (!sm.IsOpen)
             {
-                // A closed manager is replaced, but the new one is not added back to the table, so
-                // later lookups treat the key as free.
+                // A closed manager is replaced, and the new one takes its place in the table.
                 ReleaseSerialManager(c);
-                sm = new SerialManager(c);
+                sm = GetSerialManagerFromConfig(c);
+                ports.Add(c.key, sm);
             }
             else
             {

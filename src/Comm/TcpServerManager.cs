@@ -22,6 +22,7 @@ namespace SelriVan.Comm
             StringEncoding=Encoding.GetEncoding("Windows-1252");
             server = new SocketServer();
             server.Start(tcpPort, StringEncoding);
+            IsOpen = true;
             server.Notifications += server_Notifications;
         }
 
@@ -78,6 +79,7 @@ namespace SelriVan.Comm
         public void ReleasePort()
         {
             server.Stop();
+            IsOpen = false;
         }
 
         /// <summary>
