@@ -317,8 +317,8 @@ namespace SelriVan.Comm
             }
 
 
-            // Returns the instrumentoId field, which the shown code never assigns.
-            return this.instrumentoId;
+            // Instruments are known by their model id (see CommService).
+            return this.ModelId;
         }
 
         /// <summary>

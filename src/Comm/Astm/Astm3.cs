@@ -628,7 +628,7 @@ namespace SelriVan.Comm.Astm
                 }
                 iRepository.Install(instrumento);
             }
-            return instrumentoId;
+            return instrumento.ModeloId;
         }
 
         protected virtual IList<InstrumentoTecnica> BuildInitialTestTable()
