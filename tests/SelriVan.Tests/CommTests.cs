@@ -558,5 +558,231 @@ namespace SelriVan.Tests
 			[DllImport("libc")] static extern nint write(int fd, byte[] buffer, nint count);
 			[DllImport("libc")] static extern int close(int fd);
 		}
+
+		// ASTM link, port table and instrument activation.
+
+		[Fact]
+		public void Astm_ComentariosSeguidosSeGuardanTodos()
+		{
+			var mensaje = new Comm.Astm.AstmMessage("H|\\^&\rP|1\rO|1|7001||^^^GLU\rC|1|I|a|G\rC|2|I|b|G\rR|1|^^^GLU|5.6\rC|1|I|c|G\rC|2|I|d|G\rL|1|N\r");
+			var orden = mensaje.Patients[0].orderRecords[0];
+			Assert.Equal(2, orden.commentRecords.Count);
+			Assert.Equal(2, orden.resultRecords[0].commentRecords.Count);
+		}
+
+		[Fact]
+		public void Astm_UnaTramaRepetidaNoSeGuardaDosVeces()
+		{
+			using (var pty = new Pty())
+			{
+				var mensajes = new BlockingCollection<string>();
+				EnlaceAstm(pty, mensajes);
+				try
+				{
+					Assert.Equal("H|\\^&\rP|1\rL|1|N\r", SesionAstm(pty, mensajes, Trama(1, @"H|\^&"), Trama(2, "P|1"), Trama(2, "P|1"), Trama(3, "L|1|N")));
+				}
+				finally
+				{
+					AstmFSM_Factory.Reset();
+				}
+			}
+		}
+
+		[Fact]
+		public void Astm_UnByteSueltoAntesDeLaTramaNoLaPierde()
+		{
+			using (var pty = new Pty())
+			{
+				var mensajes = new BlockingCollection<string>();
+				EnlaceAstm(pty, mensajes);
+				try
+				{
+					pty.Escribir("xy");
+					Thread.Sleep(300);
+					Assert.Equal("H|\\^&\rL|1|N\r", SesionAstm(pty, mensajes, Trama(1, @"H|\^&"), Trama(2, "L|1|N")));
+				}
+				finally
+				{
+					AstmFSM_Factory.Reset();
+				}
+			}
+		}
+
+		[Fact]
+		public void Astm_SinEotElReceptorVuelveAReposoYPuedeEnviar()
+		{
+			using (var pty = new Pty())
+			{
+				var astm = EnlaceAstm(pty, new BlockingCollection<string>());
+				try
+				{
+					pty.Escribir(ENQ.ToString());
+					Assert.Equal(ACK, pty.Leer());
+					pty.Escribir(Trama(1, @"H|\^&"));
+					Assert.Equal(ACK, pty.Leer());
+					Thread.Sleep(31000);
+					astm.SendMessage("H|\\^&\rL|1|N\r");
+					Assert.Equal(ENQ, pty.Leer());
+					Assert.Equal("H|\\^&\rL|1|N\r", TramasEnviadas(pty));
+				}
+				finally
+				{
+					AstmFSM_Factory.Reset();
+				}
+			}
+		}
+
+		[Fact]
+		public void Astm_UnRegistroLargoSeEnviaEnVariasTramas()
+		{
+			using (var pty = new Pty())
+			{
+				var astm = EnlaceAstm(pty, new BlockingCollection<string>());
+				try
+				{
+					var mensaje = "H|\\^&\rC|1|I|" + new string('x', 300) + "|G\rL|1|N\r";
+					astm.SendMessage(mensaje);
+					Assert.Equal(ENQ, pty.Leer());
+					Assert.Equal(mensaje, TramasEnviadas(pty));
+				}
+				finally
+				{
+					AstmFSM_Factory.Reset();
+				}
+			}
+		}
+
+		[Fact]
+		public void Astm_MaquinasCreadasALaVezGuardanCadaUnaSuEstado()
+		{
+			var hilos = Enumerable.Range(0, 4).Select(h => System.Threading.Tasks.Task.Factory.StartNew(
+				() => Enumerable.Range(0, 25000).Select(i => new AstmFSM(new SinPuerto())).ToList(),
+				System.Threading.Tasks.TaskCreationOptions.LongRunning)).ToArray();
+			Assert.All(hilos.SelectMany(h => h.Result), m => Assert.Equal(AstmStatus.Idle, m.Status));
+		}
+
+		[Fact]
+		public void PuertoTcp_UnaSegundaPeticionNoParaElServidorAbierto()
+		{
+			var config = new CommConfig(string.Empty, PuertoLibre());
+			try
+			{
+				SerialManagerFactory.GetSerialManager(config);
+				Assert.Throws<SerialManagerException>(() => SerialManagerFactory.GetSerialManager(config));
+			}
+			finally
+			{
+				SerialManagerFactory.ReleaseSerialManager(config);
+			}
+		}
+
+		[Fact]
+		public void PuertoTcp_CerradoSeSustituyePorOtroServidorQueQuedaEnLaTabla()
+		{
+			var config = new CommConfig(string.Empty, PuertoLibre());
+			try
+			{
+				SerialManagerFactory.GetSerialManager(config).ClosePort();
+				Assert.IsType<TcpServerManager>(SerialManagerFactory.GetSerialManager(config));
+				Assert.Throws<SerialManagerException>(() => SerialManagerFactory.GetSerialManager(config));
+			}
+			finally
+			{
+				SerialManagerFactory.ReleaseSerialManager(config);
+			}
+		}
+
+		[Fact]
+		public void Hl7_Chemray120_DesactivadoYActivadoVuelveAEscuchar()
+		{
+			int puerto = PuertoLibre();
+			var driver = new Chemray120();
+			Activar(driver, puerto, null);
+			try
+			{
+				driver.DesactivarComunicacion();
+				Assert.True(driver.ActivarComunicacion());
+				using (new TcpClient("127.0.0.1", puerto))
+				{
+				}
+			}
+			finally
+			{
+				driver.DesactivarComunicacion();
+			}
+		}
+
+		[Fact]
+		public void Instalar_DevuelveElModeloInstalado()
+		{
+			Assert.Equal(1, new Metrolab().Install());
+		}
+
+		/// <summary>
+		/// The ASTM state machine on the pseudo-terminal, straight from the factory; each message
+		/// it receives is added to mensajes.
+		/// </summary>
+		static IAstmFSM EnlaceAstm(Pty pty, BlockingCollection<string> mensajes)
+		{
+			return AstmFSM_Factory.GetAstmFSMFromSerialManager(new CommConfig(pty.Path, 9600, 8, StopBits.One, Parity.None, 0),
+				(s, e) => mensajes.Add(e.Message), (s, e) => { });
+		}
+
+		static string Trama(int numero, string registro)
+		{
+			string trama = numero % 8 + registro + CR + ETX;
+			return STX + trama + Checksum(trama) + "\r\n";
+		}
+
+		/// <summary>
+		/// Sends the frames as the analyzer, each after the program's ACK, and returns the message
+		/// the program passes on after EOT.
+		/// </summary>
+		static string SesionAstm(Pty pty, BlockingCollection<string> mensajes, params string[] tramas)
+		{
+			pty.Escribir(ENQ.ToString());
+			Assert.Equal(ACK, pty.Leer());
+			foreach (var trama in tramas)
+			{
+				pty.Escribir(trama);
+				Assert.Equal(ACK, pty.Leer());
+			}
+			pty.Escribir(EOT.ToString());
+			Assert.True(mensajes.TryTake(out string mensaje, 20000));
+			return mensaje;
+		}
+
+		/// <summary>
+		/// Acknowledges the program's frames until its EOT and returns their text joined; no frame
+		/// may pass 247 characters.
+		/// </summary>
+		static string TramasEnviadas(Pty pty)
+		{
+			var texto = new StringBuilder();
+			while (true)
+			{
+				pty.Escribir(ACK.ToString());
+				char c = pty.Leer();
+				if (c == EOT)
+				{
+					return texto.ToString();
+				}
+				var trama = c + pty.LeerTrama();
+				Assert.True(trama.Length <= 247);
+				texto.Append(trama.Substring(2, trama.Length - 7));
+			}
+		}
+
+		/// <summary>
+		/// A link with nothing behind it, for state machines that never see a byte.
+		/// </summary>
+		sealed class SinPuerto : Comm.AstmImplementation.ISerialManager
+		{
+			public event EventHandler<EventArgs> ReceivedENQ, ReceivedACK, ReceivedNAK, ReceivedEOT;
+			public event EventHandler<AstmMessageReceivedEventArgs> ReceivedFrame;
+			public void SendCode(Comm.AstmImplementation.ControlCodes code) { }
+			public void Send(string s) { }
+			public void ReleasePort() { }
+		}
 	}
 }
