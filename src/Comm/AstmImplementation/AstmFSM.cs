@@ -30,9 +30,7 @@ namespace SelriVan.Comm.AstmImplementation
 
             set
             {
-                if (!states.ContainsKey(this.GetHashCode()))
-                    states.TryAdd(GetHashCode(), value);
-                else states[GetHashCode()] = value;
+                states[GetHashCode()] = value;
             }
         }
 
