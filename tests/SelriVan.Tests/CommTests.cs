@@ -532,12 +532,19 @@ namespace SelriVan.Tests
 			/// </summary>
 			public void Sesion(params string[] registros)
 			{
+				Tramas(registros.Select((registro, i) => Trama(i + 1, registro)).ToArray());
+			}
+
+			/// <summary>
+			/// The same session with the frames as given, so a test can repeat or number them itself.
+			/// </summary>
+			public void Tramas(params string[] tramas)
+			{
 				Escribir(ENQ.ToString());
 				Assert.Equal(ACK, Leer());
-				for (int i = 0; i < registros.Length; i++)
+				foreach (var trama in tramas)
 				{
-					string trama = (i + 1) % 8 + registros[i] + CR + ETX;
-					Escribir(STX + trama + Checksum(trama) + "\r\n");
+					Escribir(trama);
 					Assert.Equal(ACK, Leer());
 				}
 				Escribir(EOT.ToString());
@@ -740,14 +747,7 @@ namespace SelriVan.Tests
 		/// </summary>
 		static string SesionAstm(Pty pty, BlockingCollection<string> mensajes, params string[] tramas)
 		{
-			pty.Escribir(ENQ.ToString());
-			Assert.Equal(ACK, pty.Leer());
-			foreach (var trama in tramas)
-			{
-				pty.Escribir(trama);
-				Assert.Equal(ACK, pty.Leer());
-			}
-			pty.Escribir(EOT.ToString());
+			pty.Tramas(tramas);
 			Assert.True(mensajes.TryTake(out string mensaje, 20000));
 			return mensaje;
 		}
