@@ -31,11 +31,11 @@ namespace SelriVan.Model.Services
             // Species and client are compared by their ids, since the samples' entities may have
             // been loaded in different sessions.
             var igualEspecie = muestrasAUnificar.TrueForAll(m => m.Especie?.EspecieId == especie?.EspecieId);
-            if (igualEspecie == false) throw new DistintaEspecieException();
+            if (!igualEspecie) throw new DistintaEspecieException();
 
             var cliente = muestrasAUnificar.First().Cliente;
             var igualCliente = muestrasAUnificar.TrueForAll(m => m.Cliente?.ClienteId == cliente?.ClienteId);
-            if (igualCliente == false) throw new DistintoClienteException();
+            if (!igualCliente) throw new DistintoClienteException();
 
             // Counts how often each test code appears across all samples. A code seen more than
             // once aborts the merge before anything is changed.
