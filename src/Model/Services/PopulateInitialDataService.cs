@@ -41,16 +41,16 @@ namespace SelriVan.Model.Services
                     _session.Save(sinEspecieDefinida);
                 }
                 //Se busca nameless Paciente,que se dará por defecto, sino existe se creará y guardará
-                Paciente nombreDefecto = _session.CreateCriteria<Paciente>()
+                Paciente pacientePorDefecto = _session.CreateCriteria<Paciente>()
                     .Add(Restrictions.Eq("Nombre", Resources.Global_Unknown))
                     .Add(Restrictions.Eq("Especie", sinEspecieDefinida))
                     .SetFirstResult(0)
                     .UniqueResult<Paciente>();
 
-                if (nombreDefecto == null)
+                if (pacientePorDefecto == null)
                 {
-                    nombreDefecto = new Paciente() { Nombre = Resources.Global_Unknown, Especie = sinEspecieDefinida };
-                    _session.Save(nombreDefecto);
+                    pacientePorDefecto = new Paciente() { Nombre = Resources.Global_Unknown, Especie = sinEspecieDefinida };
+                    _session.Save(pacientePorDefecto);
                 }
                 t.Commit();
 
