@@ -151,8 +151,7 @@ namespace SelriVan.Model.Services
         {
             formula = new CorrectionFormula();
 
-            decimal relativeValue = decimal.Zero;
-            relativeValue = decimal.One + percentValue / 100;
+            decimal relativeValue = decimal.One + percentValue / 100;
             formula.a = relativeValue;
 
             formula.b = absoluteValue;
