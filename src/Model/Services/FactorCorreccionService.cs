@@ -107,7 +107,7 @@ namespace SelriVan.Model.Services
         {
             using (ITransaction t = _session.BeginTransaction())
             {
-                // Consulta jerarquica jerarquica teniendo en el where la prueba (resultado)
+                // Consulta jerarquica teniendo en el where la prueba (resultado)
                 IList<Muestra> resultados = _session.CreateCriteria<Muestra>()
                     .CreateAlias("Resultados", "r", NHibernate.SqlCommand.JoinType.InnerJoin)
                     .Add(Restrictions.Ge("Fecha", desde)).Add(Restrictions.Lt("Fecha", hasta))
