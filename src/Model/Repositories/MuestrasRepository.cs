@@ -58,7 +58,7 @@ namespace SelriVan.Model.Repositories {
 			max++;
 			// Padding width comes from settings, default 6: 41 becomes "000041"; longer numbers
 			// are not cut.
-			int padding = PropertyService.Get<int>("NumeroMuestraLength", 6);
+			int padding = PropertyService.Get<int>(PropertyService.NumeroMuestraLength, 6);
 			return max.ToString().PadLeft(padding, '0');
 		}
 	}

@@ -18,15 +18,15 @@ namespace SelriVan.Model.Services
         {
             try
             {
-                using (var message = new MailMessage(PropertyService.Get("EmailFrom", ""), to, subject, body))
-                using (var client = new SmtpClient(PropertyService.Get("SmtpServer", ""), PropertyService.Get("SmtpPort", 25)))
+                using (var message = new MailMessage(PropertyService.Get(PropertyService.EmailFrom, ""), to, subject, body))
+                using (var client = new SmtpClient(PropertyService.Get(PropertyService.SmtpServer, ""), PropertyService.Get(PropertyService.SmtpPort, 25)))
                 {
                     if (!string.IsNullOrEmpty(cc))
                         message.CC.Add(cc);
                     message.Attachments.Add(new Attachment(attachmentPath));
-                    string user = PropertyService.Get("SmtpUser", "");
+                    string user = PropertyService.Get(PropertyService.SmtpUser, "");
                     if (!string.IsNullOrEmpty(user))
-                        client.Credentials = new NetworkCredential(user, PropertyService.Get("SmtpPassword", ""));
+                        client.Credentials = new NetworkCredential(user, PropertyService.Get(PropertyService.SmtpPassword, ""));
                     client.Send(message);
                 }
             }
