@@ -51,7 +51,7 @@ namespace SelriVan.Infrastructure
             ResolveType.Initialize();
             
             InitializeLanguage();
-            string databaseFileName = PropertyService.Get<string>("DatabaseFileName", GetDefaultDatabaseFileName());
+            string databaseFileName = PropertyService.Get<string>(PropertyService.DatabaseFilename, GetDefaultDatabaseFileName());
             // Checked before the factory is built, because SQLite creates a missing file when a
             // connection opens. The result chooses between full schema export and update.
             bool databaseFileNotExists = !File.Exists(databaseFileName);
@@ -80,7 +80,7 @@ namespace SelriVan.Infrastructure
                .ExposeConfiguration(x => x.SetListener(ListenerType.PostUpdate, new FullTextIndexEventListener()))
                .ExposeConfiguration(x => x.SetListener(ListenerType.PostDelete, new FullTextIndexEventListener()))
                .ExposeConfiguration(x => x.SetProperty("hibernate.search.default.directory_provider", typeof(FSDirectoryProvider).AssemblyQualifiedName))
-               .ExposeConfiguration(x => x.SetProperty("hibernate.search.default.indexBase", PropertyService.Get<string>("IndexFolderName", GetDefaultIndexFolder())))
+               .ExposeConfiguration(x => x.SetProperty("hibernate.search.default.indexBase", PropertyService.Get<string>(PropertyService.IndexFolderName, GetDefaultIndexFolder())))
                .ExposeConfiguration(x => x.SetProperty("hibernate.search.default.indexBase.create", "true"))
                .BuildSessionFactory();
 
@@ -116,7 +116,7 @@ namespace SelriVan.Infrastructure
 
         public static string InitializeLanguage()
         {
-            string language = PropertyService.Get<string>("es-ES", "es-ES");
+            string language = PropertyService.Get<string>(PropertyService.Language, "es-ES");
             LoggingService.Info("Setting language to " + language);
             // An empty setting leaves the thread cultures unchanged and defaultCulture null.
             if (language.Length > 0)
