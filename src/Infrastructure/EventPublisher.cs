@@ -48,7 +48,7 @@ namespace SelriVan.Infrastructure
 				// Handlers are invoked on the dispatcher of the thread that registered them.
 				var dispatcher = Dispatcher.CurrentDispatcher;
 
-				var _action = new Action<object>(delegate(object o)
+				var wrapper = new Action<object>(delegate(object o)
 				                                 	{
 				                                 		if (dispatcher != Dispatcher.CurrentDispatcher)
 				                                 			dispatcher.Invoke(new Action(delegate { action((T) o); }));
@@ -56,12 +56,12 @@ namespace SelriVan.Infrastructure
 				                                 			action((T) o);
 				                                 	});
 
-				((IPresenter) action.Target).Disposed += delegate { Unregister<T>(_action); };
+				((IPresenter) action.Target).Disposed += delegate { Unregister<T>(wrapper); };
 
 				// The wrapper is stored, so the Disposed hook removes exactly this entry. The
 				// handler's target must be an IPresenter.
-				actions.Add(_action);
-				Targets[_action] = action.Target;
+				actions.Add(wrapper);
+				Targets[wrapper] = action.Target;
 			}
 		}
 
