@@ -1,7 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Text;
 using System.Windows;
@@ -80,8 +79,6 @@ namespace SelriVan.Infrastructure
         /// </summary>
         public static void LaunchRSSPrint(int reportId, bool preview, params Object[] data)
         {
-            var stopwatch = Stopwatch.StartNew();
-
             // Only printing is blocked without a licence. Preview is still allowed, and the
             // preview form blocks its own print buttons.
             if (!preview && !Licenser.IsLicensed())
@@ -192,8 +189,6 @@ namespace SelriVan.Infrastructure
         //exporta el report a PDF
         public static bool ExportRSSPrint(int reportId, string filename, params Object[] data)
         {
-            var stopwatch = Stopwatch.StartNew();
-
             if (!Licenser.IsLicensed())
             {
                 return false;
@@ -240,7 +235,6 @@ namespace SelriVan.Infrastructure
 
             masterReportSlot.LoadReport();
             reportSlot.Document = reportSlot.LoadReport();
-            String reportName = reportSlot.Document.Name;
             masterReportSlot.Document = masterReportSlot.LoadReport();
             masterReportSlot.Document.Title = reportSlot.Document.Title;
             masterReportSlot.Document.Name = reportSlot.Document.Name;
@@ -248,8 +242,6 @@ namespace SelriVan.Infrastructure
             masterReportSlot.SaveReport(masterReportSlot.Document);
             reportSlot.ExceptionMode = PerpetuumSoft.Reporting.Rendering.ExceptionMode.ContinueRendering;
             reportSlot.RenderingError += reportSlot_RenderingError;
-            renderingError = false;
-
             renderingError = false;
             try
             {
