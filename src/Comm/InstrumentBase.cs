@@ -23,7 +23,7 @@ namespace SelriVan.Comm
         /// Parity written by Install for new instruments; it stays Parity.None unless a subclass
         /// sets it.
         /// </summary>
-        protected Parity fb;
+        protected Parity defaultParity;
         protected int instrumentoId;
         /// <summary>
         /// Frame terminator; received text is buffered until it ends with this string, so a
@@ -304,7 +304,7 @@ namespace SelriVan.Comm
                 instrument.Velocidad = this.DEFAULT_SPEED;
                 instrument.DataBits = this.DEFAULT_DATABITS;
                 instrument.StopBits = (int)this.DEFAULT_STOPBITS;
-                instrument.Paridad = (int)this.fb;
+                instrument.Paridad = (int)this.defaultParity;
                 instrument.Pruebas = this.BuildInitialTestTable();
 
                 // Back-references each test to its instrument before saving.

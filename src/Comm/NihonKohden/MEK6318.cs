@@ -32,7 +32,7 @@ namespace SelriVan.Comm.NihonKohden
 
         public MEK6318()
         {
-            fb = DEFAULT_PARITY;
+            defaultParity = DEFAULT_PARITY;
         }
 
 		public override bool SupportsSendingData
