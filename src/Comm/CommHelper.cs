@@ -90,9 +90,9 @@ namespace SelriVan.Comm
         /// Retorna una instancia del implementador de IInstrument para el ModelId requerido.
         /// </summary>
         /// <param name="modelId"></param>
-        /// <param name="instanceId"></param>
+        /// <param name="instrumento"></param>
         /// <returns></returns>
-        public static IInstrument GetInstrumentModel(int modelId, Instrumento instanceId)
+        public static IInstrument GetInstrumentModel(int modelId, Instrumento instrumento)
         {
             if (instrumentsList == null || instrumentsList.Count == 0)
             {
@@ -109,7 +109,7 @@ namespace SelriVan.Comm
                         {
                             // The type needs a constructor taking an Instrumento, or
                             // CreateInstance throws.
-                            return (IInstrument)Activator.CreateInstance(type,instanceId);
+                            return (IInstrument)Activator.CreateInstance(type,instrumento);
                         }
                     }
                 }
