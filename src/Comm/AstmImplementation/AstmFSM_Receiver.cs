@@ -106,7 +106,7 @@ namespace SelriVan.Comm.AstmImplementation
             //El caracter 0x17 es el END OF TRANSMISSION BLOCK.
             //Los frames intermedios se acumulan en una cadena intermedia
             //hasta que llega el frame final del mensaje
-            if (frame.Contains(((char)0x17).ToString()))
+            if (frame.Contains(((char)ControlCodes.ETB).ToString()))
             {
                 intermediateFramesReceived.Append(frame.Substring(1, frame.Length - 4));
             }

@@ -137,7 +137,7 @@ namespace SelriVan.Comm.AstmImplementation
                 resultFrame.Append(checksumText);
                 resultFrame.Append('\r');
                 resultFrame.Append('\n');
-                resultFrame.Insert(0, '\x0002');
+                resultFrame.Insert(0, (char)ControlCodes.STX);
                 frames.Add(resultFrame.ToString());
                 currentFrame++;
                 currentFrame = currentFrame % 8;

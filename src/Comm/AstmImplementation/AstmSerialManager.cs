@@ -101,7 +101,7 @@ namespace SelriVan.Comm.AstmImplementation
             bool received = false;
             // Control codes arrive alone. The only two-char case accepted is a code followed by
             // ENQ: the first char is dispatched, then ENQ is raised.
-            if ((frame.Length == 1) || ((frame.Length == 2) && (frame[1] == 0x05)))
+            if ((frame.Length == 1) || ((frame.Length == 2) && (frame[1] == (char)ControlCodes.ENQ)))
             {
                 switch (frame[0])
                 {
@@ -124,7 +124,7 @@ namespace SelriVan.Comm.AstmImplementation
                 }
 
                 // The second char here is always ENQ, since the condition above required frame[1]
-                // == 0x05.
+                // == ENQ.
                 if (frame.Length == 2)
                 {
                     received = true;
