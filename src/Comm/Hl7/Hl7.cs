@@ -8,8 +8,7 @@ namespace SelriVan.Comm.Hl7
 	{
 		public static Hl7Message CreateMessageFrom(string message)
 		{
-			var result = new Hl7Message(message);
-			return result;
+			return new Hl7Message(message);
 		}
 	}
 
