@@ -210,7 +210,7 @@ namespace SelriVan.Features.Resultados
 
             // End of the selected day, one second before midnight; for a selected day of 2 March
             // 00:00:00 the range ends at 2 March 23:59:59.
-            var desde =
+            var hasta =
                 dateLoaded.Date.AddDays(1).Subtract(new TimeSpan(0, 0, 1));
 
             // Pending changes are written before the list is cleared and reloaded.
@@ -218,7 +218,7 @@ namespace SelriVan.Features.Resultados
             using (var tx = Session.BeginTransaction())
             {
                 var muestras = Session.CreateCriteria<Muestra>()
-                    .Add(Restrictions.Between("Fecha", dateLoaded, desde))
+                    .Add(Restrictions.Between("Fecha", dateLoaded, hasta))
                     .SetFetchMode("Paciente", FetchMode.Join)
                     .List<Muestra>();
 
