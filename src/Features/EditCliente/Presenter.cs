@@ -182,7 +182,7 @@ namespace SelriVan.Features.EditCliente
         /// Also runs on EspecieUpdated. SelectedValue is unbound while the list is emptied and
         /// refilled, otherwise clearing Especies would push a null species into the patient.
         /// </summary>
-        private void BindEspecies(EspecieUpdated especieId)
+        private void BindEspecies(EspecieUpdated especieUpdated)
 		{
 			//Unbind the SelectedValue property
 			Binding binding = BindingOperations.GetBinding(View.EspeciesCombo, Selector.SelectedValueProperty);

@@ -320,12 +320,12 @@ namespace SelriVan.Features.EditMuestra
             Presenters.ShowDialog<IPresenter>(NavigationService, "EditCliente", this.Model.Muestra.Paciente.PacienteId);
         }
 
-        private void BindNewPaciente(PacienteSelectedChanged obj)
+        private void BindNewPaciente(PacienteSelectedChanged pacienteChanged)
         {
             // The same sample is kept but the model is rebuilt so bindings pick up the new
             // patient.
             Muestra m = this.Model.Muestra;
-            m.Paciente = obj.PacienteSelected;
+            m.Paciente = pacienteChanged.PacienteSelected;
             this.InitModel(m);
             this.LoadPerfiles();
         }

@@ -43,7 +43,7 @@ namespace SelriVan.Features.EditPrueba
             BindEspecies(null);
         }
 
-        private void BindEspecies(EspecieUpdated especieId)
+        private void BindEspecies(EspecieUpdated especieUpdated)
         {
             // Clearing the binding first keeps the combo from pushing a null selected value back
             // to the bound row while its item source is emptied and refilled; the saved binding is

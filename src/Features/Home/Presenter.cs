@@ -46,7 +46,7 @@ namespace SelriVan.Features.Home
             EventPublisher.Register<MuestraUpdated>(OnMuestraUpdated);
         }
 
-        void OnMuestraUpdated(MuestraUpdated obj)
+        void OnMuestraUpdated(MuestraUpdated muestraUpdated)
         {
             BasicInitialization();
         }
