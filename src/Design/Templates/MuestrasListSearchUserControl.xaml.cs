@@ -15,13 +15,13 @@ namespace SelriVan.Design.Templates
         {
             this.InitializeComponent();
 
-            this.Loaded += new RoutedEventHandler(MuestrasListUserControl_Loaded);
+            this.Loaded += new RoutedEventHandler(MuestrasListSearchUserControl_Loaded);
         }
 
         /// <summary>
         /// The detail level is stored per control Name, so each named instance keeps its own level.
         /// </summary>
-        void MuestrasListUserControl_Loaded(object sender, RoutedEventArgs e)
+        void MuestrasListSearchUserControl_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
