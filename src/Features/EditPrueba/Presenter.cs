@@ -65,7 +65,7 @@ namespace SelriVan.Features.EditPrueba
             {
                 // Session.Get returns null for an unknown id, and tecnica.Codigo is then read
                 // without a check.
-                tecnica = Session.Get<Tecnica>((string)tecnicaId);
+                tecnica = Session.Get<Tecnica>(tecnicaId);
                 transaction.Commit();
             }
             // A loaded test with a non-empty code counts as an edit, so the completion event

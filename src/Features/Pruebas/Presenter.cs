@@ -72,7 +72,7 @@ namespace SelriVan.Features.Pruebas
                         // added.
                         if (Model.Tecnicas[i].Codigo == tecnica.Codigo)
                         {
-                            ((IList<Tecnica>) Model.Tecnicas)[i] = tecnica;
+                            Model.Tecnicas[i] = tecnica;
                             break;
                         }
                     }

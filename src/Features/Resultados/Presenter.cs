@@ -47,7 +47,7 @@ namespace SelriVan.Features.Resultados
             View.MuestrasList.PrintContext.Click += PrintContext_Click;
             View.MuestrasList.EmailContext.Click += EmailContext_Click;
             View.MuestrasList.UnifyContext.Click += UnifyContext_Click;
-            (((ContextMenu)View.gridResultados.ContextMenu).Items[0] as MenuItem).Click += FactorContext_Click;
+            (View.gridResultados.ContextMenu.Items[0] as MenuItem).Click += FactorContext_Click;
         }
 
 
