@@ -42,12 +42,12 @@ namespace SelriVan.Features.Email
             string body = PropertyService.Get("DefaultBody", "");
             Model = new Model
             {
-                To = new Observable<string>(to),
-                CC = new Observable<string>(""),
-                Subject = new Observable<string>(subject),
-                Body = new Observable<string>(body),
-                Sample = new Observable<Muestra>(muestra),
-                SendEnable = new Observable<bool>(true)
+                To = to,
+                CC = "",
+                Subject = subject,
+                Body = body,
+                Sample = muestra,
+                SendEnable = true
             };
 		}
 
