@@ -61,8 +61,7 @@ namespace SelriVan.Features.QVet
             nMuestra = 1;
             foreach (var muestra in muestras)
             {
-                MuestraDto m = new MuestraDto(muestra);
-                lista.Add(m);
+                lista.Add(new MuestraDto(muestra));
                 nMuestra++;
             }
             SerializeObjectToXML(lista);
