@@ -21,7 +21,7 @@ namespace SelriVan.Comm.Dravotra
             this.instrumento = instrumento;
             // Each frame from this analyzer ends at EOT, so this character marks the end of one
             // result message.
-            FIN_DE_TRAMA = ((char)EOT).ToString();
+            FIN_DE_TRAMA = EOT.ToString();
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace SelriVan.Comm.Dravotra
         /// </summary>
         public MScan2()
         {
-            FIN_DE_TRAMA = ((char)EOT).ToString();
+            FIN_DE_TRAMA = EOT.ToString();
         }
 
         public override bool SupportsSendingData

@@ -16,7 +16,7 @@ namespace SelriVan.Comm.Dravotra
 
 		public Ms4Base()
 		{		
-			FIN_DE_TRAMA = ((char)ETX).ToString();
+			FIN_DE_TRAMA = ETX.ToString();
 		}
 
 		public override bool SupportsSendingData
@@ -47,16 +47,16 @@ namespace SelriVan.Comm.Dravotra
 		/// </summary>
 		protected void ExtractAndProcessMessages(string fullMessage)
 		{
-			string[] multipleMessages = fullMessage.Split(new[] { ((char)ETX) }, StringSplitOptions.RemoveEmptyEntries);
+			string[] multipleMessages = fullMessage.Split(new[] { ETX }, StringSplitOptions.RemoveEmptyEntries);
 
 			for (int i = 0; i < multipleMessages.Length; i++)
 			{
 				// Any noise before the STX is dropped so the frame starts at STX.
-				if (multipleMessages[i][0]!=(char)STX)
+				if (multipleMessages[i][0]!=STX)
 				{
 					multipleMessages[i] = CleanStartMessage(multipleMessages[i]);
 				}
-				var singleMessage = CheckMessage(multipleMessages[i] + (char)ETX);
+				var singleMessage = CheckMessage(multipleMessages[i] + ETX);
 				// At the first part that is not a valid frame, the method returns, and any parts
 				// after it are not processed.
 				if (singleMessage == null)
@@ -72,7 +72,7 @@ namespace SelriVan.Comm.Dravotra
 
 		private string CleanStartMessage(string message)
 		{
-            int index = message.IndexOf((char)STX);
+            int index = message.IndexOf(STX);
 		    // If there is no STX (-1), or it is already first (0), the text is returned unchanged.
 		    if (index <= 0)
 		    {
@@ -85,11 +85,11 @@ namespace SelriVan.Comm.Dravotra
 		{
 			string cleanMessage = message;
 			int pos = 0;
-			int endPos = cleanMessage.IndexOf((char)ETX, pos);
+			int endPos = cleanMessage.IndexOf(ETX, pos);
 			
 			while (pos >= 0 && endPos > 0)
 			{
-				endPos = cleanMessage.IndexOf((char)ETX, pos);
+				endPos = cleanMessage.IndexOf(ETX, pos);
 				if (endPos > 0 && endPos < cleanMessage.Length)
 				{
 					int noiseCharPos = 0;

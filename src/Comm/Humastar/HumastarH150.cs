@@ -61,7 +61,7 @@ namespace SelriVan.Comm.Humastar
 
             receiveBuffer.Append(message);
 
-            if (!message.EndsWith(("" + (char)CR)))
+            if (!message.EndsWith("" + CR))
             {
                 return;
             }
@@ -73,7 +73,7 @@ namespace SelriVan.Comm.Humastar
         protected void ExtractAndProcessMessages(string fullMessage)
         {
             // Each CR-terminated line is a separate record. Empty lines are removed by the split.
-            string[] multipleMessages = fullMessage.Split(new[] { (char)CR }, StringSplitOptions.RemoveEmptyEntries);
+            string[] multipleMessages = fullMessage.Split(new[] { CR }, StringSplitOptions.RemoveEmptyEntries);
 
             for (int i = 0; i < multipleMessages.Length; i++)
             {
