@@ -70,10 +70,10 @@ namespace SelriVan.Comm.Dirui {
         private void ExtractMessagesInBuffer() {
             string message = string.Empty;
             string hl7messages = receiveBuffer.ToString();
-            int orgIndex = hl7messages.IndexOf( '\x0B' );
+            int orgIndex = hl7messages.IndexOf( (char)ControlCodes.VT );
             if( orgIndex >= 0 ) {
                 orgIndex = orgIndex + 1; // +1 to remove charater '\x0B'
-                int endIndex = hl7messages.IndexOf( '\x1C', orgIndex );
+                int endIndex = hl7messages.IndexOf( (char)ControlCodes.FS, orgIndex );
                 if( endIndex < orgIndex ) {
                     return;
                 }
@@ -92,7 +92,7 @@ namespace SelriVan.Comm.Dirui {
 
             Hl7Message ackMessage = hl7message.GetAckMessage( null );
             string ack = ackMessage.GetMessageString();
-            sm.SendMessage( "\x0B" + ack + "\x1C\r", 1000 );
+            sm.SendMessage( (char)ControlCodes.VT + ack + (char)ControlCodes.FS + "\r", 1000 );
 
             string messageTypeValue = hl7message.msh.GetField( Hl7_MSH_Segment.Fields.MessageType );
 

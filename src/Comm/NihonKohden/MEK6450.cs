@@ -80,7 +80,7 @@ namespace SelriVan.Comm.NihonKohden
             receiveBuffer.Append(message);
             // Only a chunk ending in ETX triggers processing. Any other chunk stays buffered until
             // a later chunk closes the message.
-            if (message.EndsWith('\u0003'.ToString(), StringComparison.Ordinal))
+            if (message.EndsWith(ETX.ToString(), StringComparison.Ordinal))
                 try
                 {
                     ExtractAndProcessMessages(receiveBuffer.ToString());
@@ -107,16 +107,16 @@ namespace SelriVan.Comm.NihonKohden
         {
             // RemoveEmptyEntries drops the empty piece after a trailing ETX. For example, STX A
             // ETX STX B ETX gives two pieces: STX A and STX B.
-            var Mensajes = fullMessage.Split(new char[] { '\u0003' }, StringSplitOptions.RemoveEmptyEntries);
+            var Mensajes = fullMessage.Split(new char[] { ETX }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < Mensajes.Length; i++)
             {
                 // A piece with leading junk is cut back to its first STX. A piece with no STX at
                 // all stays as it is, and CheckMessage then rejects it.
-                if (Mensajes[i][0] != '\u0002')
+                if (Mensajes[i][0] != STX)
                     Mensajes[i] = CleanStartMessage(Mensajes[i]);
 
                 // Restauramos el ETX quitado por el split
-                string message = CheckMessage(Mensajes[i] + "\u0003");
+                string message = CheckMessage(Mensajes[i] + ETX);
                 // The first piece that is not framed stops the loop. Pieces already handled have
                 // been transferred; the later ones are dropped.
                 if (message == null)
@@ -133,7 +133,7 @@ namespace SelriVan.Comm.NihonKohden
         {
             // Keeps text from the first STX on. If STX is already at index 0 or is absent, the
             // message is returned unchanged.
-            var STXposition = message.IndexOf('\u0002');
+            var STXposition = message.IndexOf(STX);
             if (STXposition > 0)
                 message = message.Substring(STXposition);
             return message;
@@ -147,17 +147,17 @@ namespace SelriVan.Comm.NihonKohden
             // Removes every character between an ETX and the next STX, including anything after
             // the last ETX. For example, STX A ETX xx STX B ETX becomes STX A ETX STX B ETX. An
             // ETX at index 0 is not treated as a separator.
-            int nextETXposition = ret.IndexOf('\u0003', startSearchAt);
+            int nextETXposition = ret.IndexOf(ETX, startSearchAt);
             while ((startSearchAt >= 0) && (nextETXposition > 0))
             {
-                nextETXposition = ret.IndexOf('\u0003', startSearchAt);
+                nextETXposition = ret.IndexOf(ETX, startSearchAt);
                 if (nextETXposition > 0 && nextETXposition < ret.Length)
                 {
                     // Look for next STX
                     int numCharsToDelete = 0;
                     for (int i = nextETXposition + 1; i < ret.Length; i++)
                     {
-                        if (ret[i] == '\u0002')
+                        if (ret[i] == STX)
                             break;
                         numCharsToDelete++;
                     }
@@ -322,7 +322,7 @@ namespace SelriVan.Comm.NihonKohden
         protected virtual string CheckMessage(string message)
         {
             // A message must start with STX and end with ETX. The returned text has both removed.
-            if (message[0] != '\u0002' || message[message.Length - 1] != '\u0003')
+            if (message[0] != STX || message[message.Length - 1] != ETX)
             {
                 return null;
             }

@@ -14,7 +14,7 @@ namespace SelriVan.Comm.Uriscan
     {
         public UriscanBase()
         {
-            FIN_DE_TRAMA = ((char)0x03).ToString();
+            FIN_DE_TRAMA = ETX.ToString();
             // The dictionary is static and shared by every instance. The guard keeps later
             // instances from adding the same keys again, which would throw ArgumentException.
             if (conversiones.Count == 0)
@@ -128,18 +128,18 @@ namespace SelriVan.Comm.Uriscan
             var lista = new List<string>();
             // The text must be non-empty, because an empty string throws at message[0]. It must
             // also start with STX and end with ETX, otherwise null is returned.
-            if (message[0] != (char)0x02 || message[message.Length - 1] != (char)0x03) return null;
+            if (message[0] != STX || message[message.Length - 1] != ETX) return null;
 
             int i = 0;
             int y = 0;
-            i = message.IndexOf((char)0x02, i, message.Length);
+            i = message.IndexOf(STX, i, message.Length);
             while (i >= 0)
             {
                 // Because the text ends with ETX, every STX has an ETX after it.
-                y = message.IndexOf((char)0x03, i, message.Length - i);
+                y = message.IndexOf(ETX, i, message.Length - i);
                 // The frame drops its STX but keeps its trailing ETX.
                 lista.Add(message.Substring(i+1, y-i));    
-                i = message.IndexOf((char)0x02, i+1, message.Length-i-1);
+                i = message.IndexOf(STX, i+1, message.Length-i-1);
             }
             
             return lista;

@@ -64,11 +64,11 @@ namespace SelriVan.Comm.Urit
         {
             var messageReceived = string.Empty;
             var bufferReceive = receiveBuffer.ToString();
-            var indexStart = bufferReceive.IndexOf('\u000B');
+            var indexStart = bufferReceive.IndexOf((char)ControlCodes.VT);
             if (indexStart >= 0)
             {
                 indexStart++;
-                var indexEnd = bufferReceive.IndexOf('\u001C', indexStart);
+                var indexEnd = bufferReceive.IndexOf((char)ControlCodes.FS, indexStart);
                 // A start marker with no FS after it yet is a partial frame. The buffer is left
                 // untouched until more data arrives.
                 if (indexEnd < indexStart)
@@ -90,7 +90,7 @@ namespace SelriVan.Comm.Urit
         {
             var messageReceived = Hl7.Hl7.CreateMessageFrom(message);
             var msgOut = messageReceived.GetAckMessage(null).GetMessageString();
-            sm.SendMessage("\u000B" + msgOut + "\u001C\r", 1000);
+            sm.SendMessage((char)ControlCodes.VT + msgOut + (char)ControlCodes.FS + "\r", 1000);
             var msgTypeId = messageReceived.msh.GetField(Hl7_MSH_Segment.Fields.MessageType);
 
             switch (msgTypeId)
