@@ -22,7 +22,6 @@ namespace SelriVan.Comm.Uriscan
 
         public Optima(Instrumento instrumet)
         {
-            instrumentoId = instrumentoId;
             this.instrumento = instrumet;
         }
 
