@@ -21,22 +21,14 @@ namespace SelriVan.Comm.Dirui
             String[] buffer = muestraId.Split(this.componentDelimiter);
             String specimenDescriptor = this.GetSpecimenDescriptorFromNumeroMuestra(buffer[0], specimenDescriptors);
 
-            String specimenId = String.Empty;
-            specimenId = muestraId;
+            this.SetField(Fields.SpecimenId, muestraId);
 
-            this.SetField(Fields.SpecimenId, specimenId);
-
-            String universalTestId = String.Empty;
-            String testCodeId = tecnicaId;
-            
             // Builds "^^^CODE" with the component delimiter, so the test code lands in the fourth
             // component; Astm3.ResultReceived reads it back from index 3.
-            universalTestId = this.componentDelimiter 
+            String universalTestId = this.componentDelimiter 
                 + "" + this.componentDelimiter 
                 + "" + this.componentDelimiter 
-                + "" + testCodeId;
-
-            universalTestId = universalTestId.Substring(0, universalTestId.Length);
+                + "" + tecnicaId;
 
             this.SetField(Fields.UniversalTestId, universalTestId);
             this.SetField(Fields.Priority, "R");

@@ -55,8 +55,7 @@ namespace SelriVan.Comm.Dravotra
 
         protected virtual void ProcessMessage(string message)
         {
-            var trabajos = new List<Trabajo>();
-            trabajos = ParseMessageInTrabajos(message);
+            var trabajos = ParseMessageInTrabajos(message);
             ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(trabajos);
         }
 

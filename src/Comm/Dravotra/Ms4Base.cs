@@ -115,8 +115,7 @@ namespace SelriVan.Comm.Dravotra
 
 		protected virtual void ProcessMessage(string message)
 		{
-			var trabajos = new List<Trabajo>();
-				trabajos = ParseMessageInTrabajos(message);
+			var trabajos = ParseMessageInTrabajos(message);
 				ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(trabajos);
 			
 		}
@@ -153,8 +152,7 @@ namespace SelriVan.Comm.Dravotra
 				if (lineasMesagge[i].Length >= 13)
 				{
                     string parameter = lineasMesagge[i].Substring(0, 4).Replace(".", "").ToUpper().Trim();
-                    string tecnicaId = instrumentInstance.GetPruebaSelriVan(parameter);
-					trabajo.TecnicaId = tecnicaId;
+					trabajo.TecnicaId = instrumentInstance.GetPruebaSelriVan(parameter);
 					trabajo.Resultado = lineasMesagge[i].Substring(5, 7);
                     if (!String.IsNullOrWhiteSpace(especie))
 						trabajo.Estado = String.Format(" ESPECIE: <{0}>", especie);

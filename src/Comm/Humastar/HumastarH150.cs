@@ -86,8 +86,7 @@ namespace SelriVan.Comm.Humastar
 
         protected virtual void ProcessMessage(string message)
         {
-            var trabajos = new List<Trabajo>();
-            trabajos = ParseMessageInTrabajos(message);
+            var trabajos = ParseMessageInTrabajos(message);
             ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(trabajos);
         }
 

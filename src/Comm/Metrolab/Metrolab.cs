@@ -290,8 +290,7 @@ namespace SelriVan.Comm.Metrolab
             String universalTestId = String.Empty;
             foreach (var tecnicaId in tecnicasId)
             {
-                String tecnicaInstrumento = tecnicaId;
-                universalTestId += "" + componentDelimiter + componentDelimiter + componentDelimiter + tecnicaInstrumento + repeatDelimiter;
+                universalTestId += "" + componentDelimiter + componentDelimiter + componentDelimiter + tecnicaId + repeatDelimiter;
             }
             // Removes the trailing repeat delimiter, so the field does not end with an empty
             // repetition.
@@ -307,9 +306,7 @@ namespace SelriVan.Comm.Metrolab
             SetField(Fields.SpecimenId, muestraId.PadRight(12, ' '));
             SetField(Fields.ActionCode, "A");
 
-            String universalTestId = String.Empty;
-            String tecnicaInstrumento = tecnicaId;
-            universalTestId = "" + componentDelimiter + componentDelimiter + componentDelimiter + tecnicaInstrumento + repeatDelimiter;
+            String universalTestId = "" + componentDelimiter + componentDelimiter + componentDelimiter + tecnicaId + repeatDelimiter;
             // Same trimming as in the list constructor, applied to a single test entry.
             universalTestId = universalTestId.Substring(0, universalTestId.Length - 1);
             SetField(Fields.UniversalTestId, universalTestId);

@@ -180,9 +180,8 @@ namespace SelriVan.Comm.NihonKohden
         /// <param name="message"></param>
         protected virtual void ProcessMessage(string message)
         {
-			List<Trabajo> trabajos = new List<Trabajo>();
 			// Null means the message had too few lines, so nothing is sent to the worklist.
-			trabajos = ParseMessageInTrabajos(message);
+			List<Trabajo> trabajos = ParseMessageInTrabajos(message);
 			if (trabajos != null)
 				ResolveType.Of<IListaTrabajoAMuestrasService>().Transferir(trabajos);
         }
