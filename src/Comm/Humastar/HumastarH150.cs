@@ -102,11 +102,11 @@ namespace SelriVan.Comm.Humastar
             string numeroMuestraString = fields[0].Substring(2); //sample id
             // Field 8 is the analyzer test code and field 10 the result. Fields are split with
             // None, so empty fields keep their positions.
-            string tecnicaId = fields[8];
+            string codigoTecnicaInstrumento = fields[8];
             string resultado = fields[10];
-            string instrumentTestId = instrumentInstance.GetPruebaSelriVan(tecnicaId);
+            string codigoTecnicaSelriVan = instrumentInstance.GetPruebaSelriVan(codigoTecnicaInstrumento);
             var trabajo = new Trabajo();
-            trabajo.TecnicaId = instrumentTestId;
+            trabajo.TecnicaId = codigoTecnicaSelriVan;
             trabajo.InstrumentoId = instrumentoId;       
             trabajo.Muestra = BuildNumeroMuestra(numeroMuestraString.Trim());
             trabajo.Resultado = resultado;
@@ -118,7 +118,7 @@ namespace SelriVan.Comm.Humastar
                 OnLogMessage("Recibida mensaje sin número de muestra");
                 return trabajos;
             }
-            OnLogMessage(string.Format("Recibida muestra <{0}> Técnica <{1}> Resultado <{2}>",numeroMuestraString,tecnicaId,resultado));
+            OnLogMessage(string.Format("Recibida muestra <{0}> Técnica <{1}> Resultado <{2}>",numeroMuestraString,codigoTecnicaInstrumento,resultado));
             trabajos.Add(trabajo);          
 
             return trabajos;
