@@ -104,8 +104,8 @@ namespace SelriVan.Comm.Metrolab
         /// </summary>
         protected override String GetAstmRequestMessageFromTrabajos(DateTime desde, DateTime hasta)
         {
-            var statusRecord = new Metrolab2300_RequestRecord(header.DelimiterChars, desde.Date, hasta);
-            return GetAstmMessageFromRecord(statusRecord.GetRecord());
+            var requestRecord = new Metrolab2300_RequestRecord(header.DelimiterChars, desde.Date, hasta);
+            return GetAstmMessageFromRecord(requestRecord.GetRecord());
         }
 
         protected override String GetAstmRequestMessageFromTrabajos(List<Trabajo> listaTrabajos)
@@ -126,8 +126,8 @@ namespace SelriVan.Comm.Metrolab
                 // The end is the day after the latest update, at midnight, so that whole last day
                 // is covered. Example: updates at 10:15 on day D and 09:00 on day D+2 give a range
                 // from D 00:00 to D+3 00:00.
-                var statusRecord = new Metrolab2300_RequestRecord(header.DelimiterChars, minDate.Date, maxDate.Date.AddDays(1));
-                return GetAstmMessageFromRecord(statusRecord.GetRecord());
+                var requestRecord = new Metrolab2300_RequestRecord(header.DelimiterChars, minDate.Date, maxDate.Date.AddDays(1));
+                return GetAstmMessageFromRecord(requestRecord.GetRecord());
             }
         }
 
