@@ -83,7 +83,7 @@ namespace SelriVan.Comm.Dirui {
 
         protected override IHeader GetCustomInstrumentHeader() {
             if( header == null ) {
-                header = new Diriu_Header();
+                header = new Dirui_Header();
             }
             return header;
         }
@@ -170,9 +170,9 @@ namespace SelriVan.Comm.Dirui {
 }
 
 namespace SelriVan.Comm.Dirui {
-    public class Diriu_Header : ASTM_Header {
+    public class Dirui_Header : ASTM_Header {
 
-        public Diriu_Header() {
+        public Dirui_Header() {
             SetField( Fields.DelimiterDefinition, @"|\^&" ); // "|\^&
             SetField( Fields.VersionNumber, "" );
         }
