@@ -118,8 +118,8 @@ namespace SelriVan.Comm.Dirui {
                 return;
             }
             List<Trabajo> trabajosList = new List<Trabajo>();
-            Hl7_OBR_Segment orb = oruMessage.GetSegments( "OBR" )[0] as Hl7_OBR_Segment;
-            string numeroMuestra = orb.GetField( Hl7_OBR_Segment.Fields.FillerOrderNumber );
+            Hl7_OBR_Segment obrSegment = oruMessage.GetSegments( "OBR" )[0] as Hl7_OBR_Segment;
+            string numeroMuestra = obrSegment.GetField( Hl7_OBR_Segment.Fields.FillerOrderNumber );
 
             foreach( ISegment segment in oruMessage.GetSegments( "OBX" ) ) {
                 Hl7_OBX_Segment obxSegment = segment as Hl7_OBX_Segment;

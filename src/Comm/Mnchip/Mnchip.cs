@@ -196,9 +196,9 @@ namespace SelriVan.Comm.Mnchip
             ISegment obrSegment = obrs[0];
             string sampleNo = pidSegment.GetField(Hl7_PID_Segment.Fields.PatientIdentifierList);
 
-            foreach (ISegment ss in oruMessage.GetSegments("OBX"))
+            foreach (ISegment segment in oruMessage.GetSegments("OBX"))
             {
-                Hl7_OBX_Segment obx = ss as Hl7_OBX_Segment;
+                Hl7_OBX_Segment obx = segment as Hl7_OBX_Segment;
                 // The test code is read from ObservationSubId, not from the observation
                 // identifier.
                 string codigoTecnicaInstrumento = obx.GetField(Hl7_OBX_Segment.Fields.ObservationSubId);

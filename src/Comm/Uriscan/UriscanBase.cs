@@ -87,15 +87,15 @@ namespace SelriVan.Comm.Uriscan
                     OnLogMessage(string.Format("No se ha encontrado equivalencia para la técnica {0}", codigo));
                     continue;
                 }
-                var temp = split[i].Substring(4);
-                var originalString = (string)temp.Clone();
-                temp = GetConversion(temp);
+                var resultado = split[i].Substring(4);
+                var originalString = (string)resultado.Clone();
+                resultado = GetConversion(resultado);
                 // A keyword match wins. Otherwise the first number is used, e.g. "  6.5 mmol" →
                 // "6.5". If there is no number, the raw text is kept.
-                if (temp.Equals(originalString))
+                if (resultado.Equals(originalString))
                 {
-                    var part = GetNumericPart(temp);
-                    temp = part.Length > 0 ? part : temp;
+                    var part = GetNumericPart(resultado);
+                    resultado = part.Length > 0 ? part : resultado;
                 }
 
                 var trabajo = new Trabajo
@@ -105,7 +105,7 @@ namespace SelriVan.Comm.Uriscan
                       Muestra = BuildNumeroMuestra(muestraId),
                       Estado = "Resultado recibido",
                       FechaActualizacion = DateTime.Now,
-                      Resultado = temp,
+                      Resultado = resultado,
                   };
                 trabajos.Add(trabajo);
             }
