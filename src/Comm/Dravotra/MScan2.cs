@@ -134,27 +134,27 @@ namespace SelriVan.Comm.Dravotra
         protected override IList<InstrumentoTecnica> BuildInitialTestTable()
         {
             var testMaps = new List<InstrumentoTecnica>();
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("ALP"), CodigoTecnicaSelriVan = ("ALP") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("GGT"), CodigoTecnicaSelriVan = ("GGT") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("AST"), CodigoTecnicaSelriVan = ("GOT") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("ALT"), CodigoTecnicaSelriVan = ("GPT") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("AMY"), CodigoTecnicaSelriVan = ("AMIL") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("UREA"), CodigoTecnicaSelriVan = ("UREA") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("GLU"), CodigoTecnicaSelriVan = ("GLUC") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("PHOS"), CodigoTecnicaSelriVan = ("P") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("CA++"), CodigoTecnicaSelriVan = ("CA") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("CHOL"), CodigoTecnicaSelriVan = ("COLE") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("UA"), CodigoTecnicaSelriVan = ("URIC") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("CK"), CodigoTecnicaSelriVan = ("CK") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("CRE"), CodigoTecnicaSelriVan = ("CREZ") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("TBIL"), CodigoTecnicaSelriVan = ("BILT") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("TP"), CodigoTecnicaSelriVan = ("PROT") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("GLOB"), CodigoTecnicaSelriVan = ("GLOB") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("A/G"), CodigoTecnicaSelriVan = ("RAG") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("UR/C"), CodigoTecnicaSelriVan = ("UR/C") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("T4"), CodigoTecnicaSelriVan = ("T4") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("CO2"), CodigoTecnicaSelriVan = ("CO2") });
-            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = ("ALB"), CodigoTecnicaSelriVan = ("ALBU") });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "ALP", CodigoTecnicaSelriVan = "ALP" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "GGT", CodigoTecnicaSelriVan = "GGT" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "AST", CodigoTecnicaSelriVan = "GOT" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "ALT", CodigoTecnicaSelriVan = "GPT" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "AMY", CodigoTecnicaSelriVan = "AMIL" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "UREA", CodigoTecnicaSelriVan = "UREA" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "GLU", CodigoTecnicaSelriVan = "GLUC" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "PHOS", CodigoTecnicaSelriVan = "P" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "CA++", CodigoTecnicaSelriVan = "CA" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "CHOL", CodigoTecnicaSelriVan = "COLE" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "UA", CodigoTecnicaSelriVan = "URIC" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "CK", CodigoTecnicaSelriVan = "CK" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "CRE", CodigoTecnicaSelriVan = "CREZ" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "TBIL", CodigoTecnicaSelriVan = "BILT" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "TP", CodigoTecnicaSelriVan = "PROT" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "GLOB", CodigoTecnicaSelriVan = "GLOB" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "A/G", CodigoTecnicaSelriVan = "RAG" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "UR/C", CodigoTecnicaSelriVan = "UR/C" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "T4", CodigoTecnicaSelriVan = "T4" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "CO2", CodigoTecnicaSelriVan = "CO2" });
+            testMaps.Add(new InstrumentoTecnica { Instrumento = instrumento, CodigoTecnicaInstrumento = "ALB", CodigoTecnicaSelriVan = "ALBU" });
             return testMaps;
         }
 
